@@ -84,6 +84,8 @@ namespace TelraRo
 
         public static string ResetPasswordUrl() => "http://app.example/authentication/resetpassword";
         public static string PricingUrl() => "http://app.example/pricing";
+        public static string BackendUrl() => (Environment.GetEnvironmentVariable("TELRARO_SERVER") ?? "http://app.example").TrimEnd('/');
+        public static string GoogleUrl() => (Environment.GetEnvironmentVariable("TELRARO_GOOGLE_URL") ?? "https://www.google.com").TrimEnd('/');
         /// <summary>
         /// Only Android reports true, so video download is offered there alone.
         /// </summary>

@@ -32,7 +32,7 @@ namespace GoogleScrapper
             // The image address is itself a URL, so it must be encoded before it can sit inside
             // the image_url query value.
             imageUrl = HttpUtility.UrlEncode(imageUrl);
-             var httpWebRequest = WebRequest.CreateHttp("https://www.google.com/searchbyimage?image_url=" + imageUrl + "&encoded_image=&image_content=&filename=&hl=en-Us");
+             var httpWebRequest = WebRequest.CreateHttp(Settings.GoogleUrl() + "/searchbyimage?image_url=" + imageUrl + "&encoded_image=&image_content=&filename=&hl=en-Us");
             httpWebRequest.Accept = "text/html,application/xhtml+xml,application/xml";
             httpWebRequest.UserAgent = "Mozilla/5.0 (Windows NT 6.2; WOW64; rv:19.0) Gecko/20100101 Firefox/19.0";
             httpWebRequest.Headers.Add("Accept-Charset", "ISO-8859-1");

@@ -5,7 +5,6 @@ using Instagram.Api.Private.Client.Locations;
 using Instagram.Api.Private.Client.Locations.Items;
 using Instagram.Api.Private.Client.TimeLine;
 using Instagram.Api.Private.Client.TimeLine.UserStories;
-using Instagram.Api.Private.Client.User;
 using Newtonsoft.Json;
 using TelraRo.Services.Interfaces;
 using TelraRo.ViewModels.Base;

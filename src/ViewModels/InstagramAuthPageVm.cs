@@ -1,10 +1,8 @@
 using Datacollector.Insta;
 using Instagram.Api.Private.Client;
-using TelraRo.Interfaces;
 using TelraRo.Services.Interfaces;
 using TelraRo.ViewModels.Base;
 using TelraRo.Views;
-using TelraRo.Views.MainPages;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

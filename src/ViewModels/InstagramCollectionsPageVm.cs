@@ -6,7 +6,6 @@ using Instagram.Api.Private.Client.TimeLine;
 using TelraRo.Services.Interfaces;
 using TelraRo.ViewModels.Base;
 using TelraRo.Views;
-using Syncfusion.XForms.PullToRefresh;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,7 +4,6 @@ using System;
 using UniMvvm.ViewModels.Base;
 using Xamarin.Forms;
 using TelraRo.Views;
-using Pinn2Forms.Views;
 using System.Threading.Tasks;
 
 namespace TelraRo.ViewModels

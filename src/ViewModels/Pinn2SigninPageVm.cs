@@ -5,7 +5,6 @@ using System.Windows.Input;
 using UniMvvm.ViewModels.Base;
 using Xamarin.Forms;
 using TelraRo.Views;
-using Pinn2Forms.Views;
 using System.Threading.Tasks;
 using TelraRo.Models.Backend;
 using Xamarin.Essentials;

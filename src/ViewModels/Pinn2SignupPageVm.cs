@@ -8,7 +8,6 @@ using TelraRo.Models.Backend;
 using TelraRo.Services.Interfaces;
 using TelraRo.ViewModels.Base;
 using TelraRo.Views;
-using Pinn2Forms.Views;
 using UniMvvm.ViewModels.Base;
 using Xamarin.Essentials;
 using Xamarin.Forms;

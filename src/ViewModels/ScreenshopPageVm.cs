@@ -13,8 +13,6 @@ using TelraRo.ViewModels.Base;
 using Plugin.Media;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
-using UniFramework.Dialogs.Interfaces;
-using UniFramework.Navigation.Interfaces;
 using UniMvvm.ViewModels.Base;
 using Xamarin.Essentials;
 using Xamarin.Forms;

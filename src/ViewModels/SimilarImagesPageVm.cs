@@ -3,11 +3,9 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using TelraRo.Helpers;
 using TelraRo.Models;
 using TelraRo.Services.Interfaces;
 using TelraRo.ViewModels.Base;
-using UniMvvm.Effects;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

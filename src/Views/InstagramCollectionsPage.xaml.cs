@@ -1,5 +1,4 @@
 using TelraRo.Models;
-using TelraRo.ViewModels.PageViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 using HtmlAgilityPack;
 
-using TelraRo.Extensions;
 using TelraRo.ViewModels;
 
 using Acr.UserDialogs;

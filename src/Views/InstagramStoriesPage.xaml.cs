@@ -1,9 +1,5 @@
 using System;
-using InstagramApiSharp.Classes.Models;
-using TelraRo.Extension;
 using TelraRo.Models;
-using TelraRo.Pages;
-using TelraRo.Repositories;
 using TelraRo.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;

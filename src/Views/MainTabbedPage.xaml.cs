@@ -1,8 +1,6 @@
-using TelraRo.Helpers;
 using TelraRo.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xamarin.Forms.Xaml;
 
 namespace TelraRo.Views

@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using TelraRo.ViewModels;
-using TelraRo.Entity;
 using TelraRo.Models;
 using Plugin.Media.Abstractions;
 using Plugin.Media;
@@ -9,7 +8,6 @@ using Plugin.FilePicker.Abstractions;
 using Plugin.FilePicker;
 using TelraRo.Services;
 using Xamarin.Essentials;
-using TelraRo.Extensions;
 using TelraRo.Renderers;
 
 namespace TelraRo.Views

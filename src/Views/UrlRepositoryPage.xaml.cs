@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using TelraRo.FormsTools;
 using TelraRo.Models;
-using TelraRo.Models.Binder;
 using TelraRo.Renderers;
 using TelraRo.ViewModels;
 using TelraRo.ViewModels.Base;

@@ -9,7 +9,6 @@ using TelraRo.Models;
 using TelraRo.Services;
 using TelraRo.Services.Interfaces;
 using TelraRo.ViewModels;
-using TelraRo.Views.Pages;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Plugin.Share;

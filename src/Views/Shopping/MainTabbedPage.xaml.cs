@@ -1,9 +1,6 @@
 using TelraRo.Services;
-using TelraRo.Utils;
-using TelraRo.Views.Blogger;
 using System.Timers;
 using Xamarin.Forms;
-using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xamarin.Forms.Xaml;
 using static System.Net.Mime.MediaTypeNames;
 

@@ -1,6 +1,5 @@
 using System.Linq;
 using TelraRo.Models.Backend;
-using TelraRo.ViewModels.Shopping;
 using Xamarin.Forms;
 
 namespace TelraRo.Views.Shopping.Templates

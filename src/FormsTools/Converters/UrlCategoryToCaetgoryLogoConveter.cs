@@ -1,0 +1,22 @@
+// Find It category name to its logo image, e.g. "Fashion" -> category_fashion.png.
+using System;
+using System.Globalization;
+using Xamarin.Forms;
+
+namespace TelraRo.FormsTools.Converters
+{
+    public class UrlCategoryToCaetgoryLogoConveter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            var category = (value as string)?.Trim();
+            if (string.IsNullOrEmpty(category)) return null;
+            return ImageSource.FromFile("category_" + category.ToLowerInvariant().Replace(' ', '_') + ".png");
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}

@@ -1,0 +1,20 @@
+namespace TelraRo.Services.Interfaces
+{
+    public interface IDownloadManager
+    {
+        /// <summary>
+        /// True saves into the app's own folder, false into the phone's Download folder.
+        /// </summary>
+        bool SaveInAppFolder { get; set; }
+        IDownloadFile CreateDownloadFile(string url);
+        void Start(IDownloadFile file, bool mobileNetworkAllowed = true);
+    }
+
+    public interface IDownloadFile
+    {
+        string Url { get; }
+        DownloadFileStatus Status { get; }
+        string StatusDetails { get; }
+        string DestinationPathName { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace TelraRo.Services.Interfaces
+{
+    public interface ITextAnayser
+    {
+        string AnalyseCaption(string caption);
+    }
+}

@@ -1,0 +1,44 @@
+using System;
+using System.ComponentModel;
+using System.Linq.Expressions;
+using System.Threading.Tasks;
+using UniMvvm.Extensions;
+using UniMvvm.Services.Interfaces;
+
+namespace UniMvvm.ViewModels.Base
+{
+    public class ViewModelBase : INotifyPropertyChanged
+    {
+        INavigationService navigationService;
+        IDialogService dialogService;
+        bool isBusy;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public INavigationService NavigationService =>
+            navigationService ?? (navigationService = (INavigationService) UniMvvmEngine.Resolve(typeof(INavigationService)));
+
+        public IDialogService DialogService =>
+            dialogService ?? (dialogService = (IDialogService) UniMvvmEngine.Resolve(typeof(IDialogService)));
+
+        public bool IsBusy
+        {
+            get => isBusy;
+            set
+            {
+                isBusy = value;
+                RaisePropertyChanged(() => IsBusy);
+                RaisePropertyChanged(() => IsNotBusy);
+            }
+        }
+
+        public bool IsNotBusy => !isBusy;
+
+        public virtual Task InitializeAsync(object navigationData) => Task.CompletedTask;
+
+        public void RaisePropertyChanged<T>(Expression<Func<T>> property) => RaisePropertyChanged(property.GetPropertyName());
+
+        public void RaisePropertyChanged(string propertyName) =>
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+    }
+}

@@ -1,0 +1,12 @@
+namespace instalist.Core.Model.InstaModels
+{
+    public enum RoleType
+    {
+        Admin,
+        Buyer,
+        Influencer,
+        Seller,
+        ShopifySeller,
+        EtsySeller
+    }
+}

@@ -1,0 +1,7 @@
+namespace instalist.Core.Model.InstaModels
+{
+    public enum SocialMedia
+    {
+        Instagram
+    }
+}

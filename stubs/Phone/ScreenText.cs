@@ -1,0 +1,317 @@
+// Stand-in for the phone's screen drawing (the platform renderers): the visible page as text lines,
+// each element a person can use numbered [N]; the numbers are what the commands refer to.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Text;
+using Xamarin.Forms;
+
+namespace Phone
+{
+    /// <summary>One numbered element: what it is and what it acts on.</summary>
+    public sealed class Target
+    {
+        public int Number;
+        public string Kind;       // toolbar, button, tap, entry, editor, picker, html, row, pin, web, tool, switch, check
+        public object Element;    // the element (or toolbar item, pin, editor tool)
+        public object Owner;      // the list of a row, the label of a span, the map of a pin, the editor of a tool
+        public object Item;       // a row's item
+        public int Index;         // a row's index
+    }
+
+    public sealed class ScreenText
+    {
+        const int MaxText = 90;
+        static readonly ConditionalWeakTable<object, Dictionary<object, View>> rowViews =
+            new ConditionalWeakTable<object, Dictionary<object, View>>();
+
+        readonly StringBuilder sb = new StringBuilder();
+        public List<Target> Targets { get; } = new List<Target>();
+        public List<Page> Chain { get; } = new List<Page>();
+        public string Text => sb.ToString();
+
+        /// <summary>The pages on screen, outermost first: main page (or top modal), then the current
+        /// page of each navigation, tabbed or carousel page.</summary>
+        public static List<Page> VisibleChain(Application app)
+        {
+            var chain = new List<Page>();
+            var page = app?.MainPage;
+            var modal = page?.Navigation?.ModalStack;
+            if (modal != null && modal.Count > 0) page = modal[modal.Count - 1];
+            while (page != null && !chain.Contains(page)) {
+                chain.Add(page);
+                page = page switch {
+                    NavigationPage n => n.CurrentPage,
+                    TabbedPage t => t.CurrentPage,
+                    CarouselPage c => c.CurrentPage,
+                    FlyoutPage f => f.Detail,
+                    _ => null
+                };
+            }
+            return chain;
+        }
+
+        public static ScreenText Render(Application app, string notes)
+        {
+            var s = new ScreenText();
+            s.Chain.AddRange(VisibleChain(app));
+            s.Draw(notes);
+            return s;
+        }
+
+        public static string Short(string text, int max = MaxText)
+        {
+            if (text == null) return "";
+            text = string.Join(" ", text.Split(new[] { ' ', '\n', '\r', '\t' }, StringSplitOptions.RemoveEmptyEntries));
+            return text.Length > max ? text.Substring(0, max - 1) + "…" : text;
+        }
+
+        static string Q(string text, int max = MaxText) => "\"" + Short(text, max) + "\"";
+
+        int Add(string kind, object element, object owner = null, object item = null, int index = 0)
+        {
+            var t = new Target { Number = Targets.Count + 1, Kind = kind, Element = element, Owner = owner, Item = item, Index = index };
+            Targets.Add(t);
+            return t.Number;
+        }
+
+        void Line(int depth, string text) => sb.Append(' ', depth * 2).AppendLine(text);
+
+        void Draw(string notes)
+        {
+            if (Chain.Count == 0) {
+                sb.AppendLine("== (no page) ==");
+                return;
+            }
+            var leaf = Chain[Chain.Count - 1];
+            var title = Chain.AsEnumerable().Reverse().Select(p => p.Title).FirstOrDefault(t => !string.IsNullOrWhiteSpace(t));
+            var back = Chain.OfType<NavigationPage>().Any(n => n.Navigation.NavigationStack.Count > 1)
+                       || (Chain[0].Navigation?.ModalStack?.Count ?? 0) > 0;
+            sb.AppendLine("== " + leaf.GetType().Name + (title == null ? "" : " " + Q(title, 40)) + (back ? " (back)" : "") + " ==");
+            if (!string.IsNullOrEmpty(notes)) sb.AppendLine(notes);
+            foreach (var multi in Chain.OfType<Page>().Where(p => p is TabbedPage || p is CarouselPage)) {
+                var children = ((IEnumerable)multi.GetType().GetProperty("Children").GetValue(multi)).Cast<Page>().ToList();
+                var current = multi is TabbedPage tp ? tp.CurrentPage : ((CarouselPage)multi).CurrentPage;
+                sb.AppendLine((multi is TabbedPage ? "tabs: " : "pages: ") + string.Join("  ", children.Select((c, i) =>
+                    (i + 1) + "." + (string.IsNullOrEmpty(c.Title) ? c.GetType().Name : Short(c.Title, 30)) + (c == current ? "*" : ""))));
+            }
+            var tools = Chain.SelectMany(p => p.ToolbarItems).Distinct().ToList();
+            if (tools.Count > 0) {
+                sb.AppendLine("toolbar: " + string.Join("  ", tools.Select(t => "[" + Add("toolbar", t) + "] " + Short(t.Text, 30))));
+            }
+            if (leaf is ContentPage cp) Walk(cp.Content, 0);
+            else if (leaf is TemplatedPage) sb.AppendLine("(" + leaf.GetType().Name + ")");
+        }
+
+        static List<TapGestureRecognizer> Taps(IEnumerable<IGestureRecognizer> recognizers) =>
+            recognizers?.OfType<TapGestureRecognizer>().ToList() ?? new List<TapGestureRecognizer>();
+
+        static string TapMark(List<TapGestureRecognizer> taps) =>
+            taps.Any(t => t.NumberOfTapsRequired > 1) ? " (double tap)" : "";
+
+        static object Prop(object o, string name) => o?.GetType().GetProperty(name)?.GetValue(o);
+
+        static string ImageText(ImageSource source)
+        {
+            switch (source) {
+                case null: return "(none)";
+                case FileImageSource f: return Short(f.File, 50);
+                case UriImageSource u: return Short(u.Uri == null ? "" : u.Uri.Segments.LastOrDefault()?.Trim('/') ?? u.Uri.ToString(), 50);
+                default: return "(" + source.GetType().Name + ")";
+            }
+        }
+
+        static string TextOf(Label label)
+        {
+            if (label.FormattedText != null) return string.Concat(label.FormattedText.Spans.Select(s => s.Text));
+            return label.Text;
+        }
+
+        void Walk(Element e, int depth)
+        {
+            if (e == null) return;
+            if (e is VisualElement ve && !ve.IsVisible) return;
+            var typeName = e.GetType().Name;
+            var view = e as View;
+            var taps = Taps(view?.GestureRecognizers);
+            switch (typeName) {
+                case "HtmlLabel":
+                    Html((Label)e, depth);
+                    return;
+                case "AdControlView":
+                    Line(depth, "[ad]");
+                    return;
+                case "Map":
+                    MapPins(e, depth);
+                    return;
+                case "SfImageEditor":
+                    Editor(e, depth);
+                    return;
+                case "SfListView":
+                    Rows(e, depth);
+                    return;
+                case "SfPullToRefresh":
+                    Walk(Prop(e, "PullableContent") as Element, depth);
+                    return;
+                case "VideoView":
+                    Line(depth, "video: " + Short(Prop(e, "Source")?.ToString(), 60));
+                    return;
+            }
+            switch (e) {
+                case Label label: {
+                    var text = TextOf(label);
+                    var tappableSpans = label.FormattedText?.Spans.Where(s => Taps(s.GestureRecognizers).Count > 0).ToList();
+                    if (taps.Count > 0) Line(depth, "[" + Add("tap", label) + "] " + Q(text) + TapMark(taps));
+                    else if (!string.IsNullOrWhiteSpace(text)) Line(depth, Q(text));
+                    if (tappableSpans != null) {
+                        foreach (var span in tappableSpans) Line(depth + 1, "[" + Add("span", span, label) + "] " + Q(span.Text, 40));
+                    }
+                    return;
+                }
+                case Entry entry:
+                    Line(depth, "[" + Add("entry", entry) + "] entry " + Q(entry.Placeholder, 40) + ": " +
+                        (entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : Short(entry.Text)));
+                    return;
+                case Editor editor:
+                    Line(depth, "[" + Add("editor", editor) + "] editor " + Q(editor.Placeholder, 40) + ": " + Short(editor.Text));
+                    return;
+                case Button button:
+                    Line(depth, "[" + Add("button", button) + "] button " + Q(button.Text, 50) + (button.IsEnabled ? "" : " (disabled)"));
+                    return;
+                case Image image: {
+                    var source = ImageText(image.Source);
+                    if (taps.Count > 0) Line(depth, "[" + Add("tap", image) + "] image " + source + TapMark(taps));
+                    else if (image.Source is UriImageSource) Line(depth, "image " + source);
+                    return;
+                }
+                case Picker picker:
+                    Line(depth, "[" + Add("picker", picker) + "] picker " + Q(picker.Title, 40) + ": " + string.Join(" | ",
+                        picker.Items.Select((t, i) => (i + 1) + "." + Short(t, 30) + (i == picker.SelectedIndex ? "*" : ""))));
+                    return;
+                case Switch sw:
+                    Line(depth, "[" + Add("switch", sw) + "] switch: " + (sw.IsToggled ? "on" : "off"));
+                    return;
+                case CheckBox check:
+                    Line(depth, "[" + Add("check", check) + "] checkbox: " + (check.IsChecked ? "checked" : "unchecked"));
+                    return;
+                case WebView web:
+                    Line(depth, "[" + Add("web", web) + "] web: " + (web.Source is UrlWebViewSource u ? Short(u.Url, 80) : web.Source == null ? "(blank)" : "(html)"));
+                    return;
+                case ActivityIndicator busy:
+                    if (busy.IsRunning) Line(depth, "(busy)");
+                    return;
+                case ListView list:
+                    Rows(list, depth);
+                    return;
+                case BoxView _:
+                    return;
+            }
+            if (taps.Count > 0) {
+                Line(depth, "[" + Add("tap", e) + "] tap area" + TapMark(taps) + ":");
+                depth++;
+            }
+            switch (e) {
+                case ScrollView scroll:
+                    Walk(scroll.Content, depth);
+                    break;
+                case ContentView content:
+                    Walk(content.Content, depth);
+                    break;
+                case Layout<View> layout:
+                    foreach (var child in layout.Children.ToList()) Walk(child, depth);
+                    break;
+                case Layout other:
+                    foreach (var child in other.Children.OfType<Element>().ToList()) Walk(child, depth);
+                    break;
+            }
+        }
+
+        void Html(Label label, int depth)
+        {
+            var links = (IList<KeyValuePair<string, string>>)label.GetType().GetMethod("GetLinks")?.Invoke(label, null);
+            var text = (string)Prop(label, "PlainText") ?? label.Text;
+            if (links == null || links.Count == 0) {
+                if (!string.IsNullOrWhiteSpace(text)) Line(depth, Q(text));
+                return;
+            }
+            Line(depth, "[" + Add("html", label) + "] links: " + Short(text, 200));
+        }
+
+        void MapPins(object map, int depth)
+        {
+            Line(depth, "map:");
+            var pins = (Prop(map, "Pins") as IEnumerable)?.Cast<object>().ToList() ?? new List<object>();
+            foreach (var pin in pins) {
+                var address = Prop(pin, "Address") as string;
+                Line(depth + 1, "[" + Add("pin", pin, map) + "] pin " + Q(Prop(pin, "Label") as string, 50) +
+                    (string.IsNullOrEmpty(address) ? "" : " " + Short(address, 40)));
+            }
+        }
+
+        void Editor(object editor, int depth)
+        {
+            Line(depth, "image editor: " + ImageText(Prop(editor, "Source") as ImageSource));
+            var items = (Prop(Prop(editor, "ToolbarSettings"), "ToolbarItems") as IEnumerable)?.Cast<object>() ?? Enumerable.Empty<object>();
+            foreach (var item in items.Where(i => Prop(i, "IsVisible") as bool? != false)) {
+                Line(depth + 1, "[" + Add("tool", item, editor) + "] tool " + Q((Prop(item, "Text") ?? Prop(item, "Name")) as string, 30));
+            }
+        }
+
+        /// <summary>ListView rows come from the list's own templated items (the cells the platform
+        /// would show, parented to the list); other item lists get a view per item from their
+        /// ItemTemplate (a DataTemplateSelector picks per item), kept while the item stays.</summary>
+        void Rows(object list, int depth)
+        {
+            var lv = list as ListView;
+            if (lv != null && lv.IsRefreshing) Line(depth, "(refreshing)");
+            if (lv?.HeaderElement is Element header) Walk(header, depth);
+            var items = (Prop(list, "ItemsSource") as IEnumerable)?.Cast<object>().ToList() ?? new List<object>();
+            if (lv != null) {
+                var cells = ((ITemplatedItemsView<Cell>)lv).TemplatedItems;
+                for (int i = 0; i < items.Count; i++) {
+                    var cell = cells[i];
+                    var n = Add("row", lv, lv, items[i], i);
+                    Line(depth, "[" + n + "] row " + (i + 1) + (Equals(lv.SelectedItem, items[i]) ? " (selected)" : "") + ":");
+                    Cell(cell, depth + 1);
+                }
+            } else {
+                var cache = rowViews.GetOrCreateValue(list);
+                var template = Prop(list, "ItemTemplate") as DataTemplate;
+                foreach (var gone in cache.Keys.Except(items).ToList()) cache.Remove(gone);
+                for (int i = 0; i < items.Count; i++) {
+                    if (!cache.TryGetValue(items[i], out var v) && template != null) {
+                        var t = template is DataTemplateSelector sel ? sel.SelectTemplate(items[i], (BindableObject)list) : template;
+                        var content = t.CreateContent();
+                        v = content as View ?? (content as ViewCell)?.View;
+                        if (content is Element ce) ce.Parent = (Element)list;
+                        if (content is BindableObject b) b.BindingContext = items[i];
+                        if (v != null) cache[items[i]] = v;
+                    }
+                    Line(depth, "row " + (i + 1) + ":");
+                    Walk(v, depth + 1);
+                }
+            }
+            if (lv?.FooterElement is Element footer) Walk(footer, depth);
+        }
+
+        void Cell(Cell cell, int depth)
+        {
+            switch (cell) {
+                case ViewCell vc:
+                    Walk(vc.View, depth);
+                    break;
+                case TextCell tc:
+                    Line(depth, Q(tc.Text) + (string.IsNullOrEmpty(tc.Detail) ? "" : " - " + Short(tc.Detail, 60)));
+                    break;
+                case SwitchCell sc:
+                    Line(depth, Q(sc.Text) + ": " + (sc.On ? "on" : "off"));
+                    break;
+                case EntryCell ec:
+                    Line(depth, Q(ec.Label) + ": " + Short(ec.Text));
+                    break;
+            }
+        }
+    }
+}
