@@ -24,7 +24,8 @@ namespace TelraRo.ViewModels
     {
         IEngine InstaApi;
         ITextAnayser TextAnayser;
-        public NotifyTaskCompletion<SavedCollectionsRespons> Collections { get; set; }
+        NotifyTaskCompletion<SavedCollectionsRespons> _collections;
+        public NotifyTaskCompletion<SavedCollectionsRespons> Collections { get => _collections; set { _collections = value; RaisePropertyChanged(() => Collections); } }
         string _searchQuery;
         string _searchMessage;
         string _selectedDropDownItem;
@@ -45,7 +46,8 @@ namespace TelraRo.ViewModels
                 ShowMessage =!string.IsNullOrEmpty(value);
                 RaisePropertyChanged(() => ShowMessage);
             } }
-        public NotifyTaskCompletion<List<MediaOrAd>> Items { get;set; }
+        NotifyTaskCompletion<List<MediaOrAd>> _items;
+        public NotifyTaskCompletion<List<MediaOrAd>> Items { get => _items; set { _items = value; RaisePropertyChanged(() => Items); } }
         List<MediaOrAd> LastSearchResult { get; set; }
         public string SearchQuery { get => _searchQuery; set {
                 _searchQuery = value;

@@ -168,7 +168,7 @@ namespace TelraRo.ViewModels
             SearchQuery = SearchQuery.Replace("#", "");
             RaisePropertyChanged(() => Items);
             ret = new List<MediaOrAd>();
-            var items = await InstaApi.GetLocation(SearchQuery);
+            var items = await InstaApi.GetLocation(SearchQuery, _maxId);
             // Ranked posts are appended to Items, which therefore must already be non-null
             // whenever RankedItems has entries.
             if (items.RankedItems != null && items.RankedItems.Any())

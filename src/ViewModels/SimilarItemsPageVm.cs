@@ -30,7 +30,8 @@ namespace TelraRo.ViewModels
                                                (o as SearchResult).Url);
                                        }));
 
-        public NotifyTaskCompletion<List<SearchResult>> Items { get; set; }
+        NotifyTaskCompletion<List<SearchResult>> _items;
+        public NotifyTaskCompletion<List<SearchResult>> Items { get => _items; set { _items = value; RaisePropertyChanged(() => Items); } }
 
         public SimilarItemsPageVm(IGoogleScrapper backend)
         {

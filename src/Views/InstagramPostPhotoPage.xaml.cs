@@ -19,11 +19,11 @@ namespace TelraRo.Views
 
         public void ChangeTab()
         {
-            // Outside a ScreenShoppingTabbedPage the cast yields null, and the caught exception
+            // Outside a MainTabbedPage the cast yields null, and the caught exception
             // makes this a no-op.
             try
             {
-                (Parent as Shopping.ScreenShoppingTabbedPage).ChangeTab(0);
+                (Parent as MainTabbedPage).ChangeTab(0);
             }
             catch (System.Exception)
             {

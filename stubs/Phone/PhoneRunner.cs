@@ -29,6 +29,7 @@ namespace Phone
         readonly HashSet<NavigationPage> hooked = new HashSet<NavigationPage>();
         List<Page> appeared = new List<Page>();
         Dialog shown;
+        string printed;
         string loading;
         MainLoop loop;
         ScreenText screen;
@@ -63,16 +64,17 @@ namespace Phone
 
         /// <summary>
         /// Starts the platform (once per process) and a new App on a fresh main loop; the previous
-        /// phone, if any, is switched off. Returns once the app has settled; Transcript holds the
-        /// first screen (or the first dialog).
+        /// phone, if any, is switched off. dataHome, when given, becomes XDG_DATA_HOME (a fresh
+        /// phone: its secure storage, screenshots, downloads). Returns once the app has settled;
+        /// Transcript holds the first screen (or the first dialog).
         /// </summary>
-        public static PhoneRunner Start(TextWriter echo = null, IEnumerable<string> answers = null)
+        public static PhoneRunner Start(string dataHome = null, TextWriter echo = null)
         {
+            if (dataHome != null) Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
             PhonePlatform.Init();
             AppGlue.Init();
             Current?.Off();
             var phone = new PhoneRunner { Echo = echo };
-            foreach (var a in answers ?? Enumerable.Empty<string>()) phone.Answers.Enqueue(a);
             Current = phone;
             DeviceApis.Screen.Current = phone;
             phone.loop = new MainLoop {
@@ -129,6 +131,7 @@ namespace Phone
                     TimeSpan? wait = null;
                     var cmd = line.Trim();
                     if (cmd.StartsWith("wait", StringComparison.OrdinalIgnoreCase)) {
+                        Print("> " + cmd);
                         var arg = cmd.Substring(4).Trim();
                         if (double.TryParse(arg.Length == 0 ? "1" : arg, NumberStyles.Float, CultureInfo.InvariantCulture, out var secs)) wait = TimeSpan.FromSeconds(secs);
                         else Print("! wait: seconds expected");
@@ -141,6 +144,9 @@ namespace Phone
             lock (outputLock) return output.ToString(start, output.Length - start);
         }
 
+        /// <summary>Sends each line in turn; returns all that was printed.</summary>
+        public string Run(params string[] lines) => string.Concat(lines.Select(Send));
+
         void Settle(TimeSpan? atLeast = null)
         {
             while (!IsOff) {
@@ -152,6 +158,7 @@ namespace Phone
                 if (open == null) break;
                 if (open != shown) {
                     shown = open;
+                    DrawScreen(true);
                     ShowDialog(open);
                 }
                 if (Answers.Count == 0) return;
@@ -161,7 +168,14 @@ namespace Phone
             }
             if (IsOff) return;
             UpdateAppearing();
+            DrawScreen(false);
+        }
+
+        void DrawScreen(bool onlyIfChanged)
+        {
             screen = ScreenText.Render(App, loading == null ? null : "(loading: " + loading + ")");
+            if (onlyIfChanged && screen.Text == printed) return;
+            printed = screen.Text;
             Print(screen.Text.TrimEnd());
         }
 
@@ -335,6 +349,7 @@ namespace Phone
                     var word = rest.Trim();
                     var link = links.FirstOrDefault(l => string.Equals(l.Key.Trim(), word, StringComparison.OrdinalIgnoreCase));
                     if (link.Value == null) link = links.FirstOrDefault(l => string.Equals(l.Value, word, StringComparison.OrdinalIgnoreCase));
+                    if (link.Value == null) link = links.FirstOrDefault(l => string.Equals(l.Key.Trim().TrimStart('#', '@'), word.TrimStart('#', '@'), StringComparison.OrdinalIgnoreCase));
                     if (link.Value == null) {
                         Print("! link " + arg1 + ": no link \"" + word + "\"");
                         return;

@@ -9,7 +9,7 @@ namespace Phone
         public static int Main(string[] args)
         {
             Console.OutputEncoding = System.Text.Encoding.UTF8;
-            var phone = PhoneRunner.Start(Console.Out);
+            var phone = PhoneRunner.Start(echo: Console.Out);
             string line;
             while (!phone.IsOff && (line = Console.ReadLine()) != null) {
                 if (line.Trim().Length == 0 && !phone.DialogOpen) continue;

@@ -4,7 +4,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text;
 using Xamarin.Forms;
 
@@ -24,8 +23,6 @@ namespace Phone
     public sealed class ScreenText
     {
         const int MaxText = 90;
-        static readonly ConditionalWeakTable<object, Dictionary<object, View>> rowViews =
-            new ConditionalWeakTable<object, Dictionary<object, View>>();
 
         readonly StringBuilder sb = new StringBuilder();
         public List<Target> Targets { get; } = new List<Target>();
@@ -99,7 +96,7 @@ namespace Phone
             }
             var tools = Chain.SelectMany(p => p.ToolbarItems).Distinct().ToList();
             if (tools.Count > 0) {
-                sb.AppendLine("toolbar: " + string.Join("  ", tools.Select(t => "[" + Add("toolbar", t) + "] " + Short(t.Text, 30))));
+                sb.AppendLine("toolbar: " + string.Join("  ", tools.Select(t => "[" + Add("toolbar", t) + "] " + (string.IsNullOrEmpty(t.Text) ? ImageText(t.IconImageSource) : Short(t.Text, 30)))));
             }
             if (leaf is ContentPage cp) Walk(cp.Content, 0);
             else if (leaf is TemplatedPage) sb.AppendLine("(" + leaf.GetType().Name + ")");
@@ -117,7 +114,7 @@ namespace Phone
         {
             switch (source) {
                 case null: return "(none)";
-                case FileImageSource f: return Short(f.File, 50);
+                case FileImageSource f: return Short(System.IO.Path.GetFileName(f.File), 50);
                 case UriImageSource u: return Short(u.Uri == null ? "" : u.Uri.Segments.LastOrDefault()?.Trim('/') ?? u.Uri.ToString(), 50);
                 default: return "(" + source.GetType().Name + ")";
             }
@@ -148,12 +145,6 @@ namespace Phone
                     return;
                 case "SfImageEditor":
                     Editor(e, depth);
-                    return;
-                case "SfListView":
-                    Rows(e, depth);
-                    return;
-                case "SfPullToRefresh":
-                    Walk(Prop(e, "PullableContent") as Element, depth);
                     return;
                 case "VideoView":
                     Line(depth, "video: " + Short(Prop(e, "Source")?.ToString(), 60));
@@ -209,7 +200,7 @@ namespace Phone
                     return;
             }
             if (taps.Count > 0) {
-                Line(depth, "[" + Add("tap", e) + "] tap area" + TapMark(taps) + ":");
+                Line(depth, "[" + Add("tap", e) + "] tap area" + TapMark(taps) + ": " + Summary(e));
                 depth++;
             }
             switch (e) {
@@ -226,6 +217,18 @@ namespace Phone
                     foreach (var child in other.Children.OfType<Element>().ToList()) Walk(child, depth);
                     break;
             }
+        }
+
+        /// <summary>What a tap area shows first: a text or an icon.</summary>
+        static string Summary(Element e)
+        {
+            if (e is VisualElement ve && !ve.IsVisible) return null;
+            switch (e) {
+                case Label l when !string.IsNullOrWhiteSpace(TextOf(l)): return Q(TextOf(l), 40);
+                case Image i: return ImageText(i.Source);
+                case Button b: return Q(b.Text, 40);
+            }
+            return e.LogicalChildren.Select(Summary).FirstOrDefault(t => t != null);
         }
 
         void Html(Label label, int depth)
@@ -259,41 +262,20 @@ namespace Phone
             }
         }
 
-        /// <summary>ListView rows come from the list's own templated items (the cells the platform
-        /// would show, parented to the list); other item lists get a view per item from their
-        /// ItemTemplate (a DataTemplateSelector picks per item), kept while the item stays.</summary>
-        void Rows(object list, int depth)
+        /// <summary>Rows are the list's own templated cells (what the platform would show, each
+        /// parented to the list with its item as binding context); header and footer around them.</summary>
+        void Rows(ListView lv, int depth)
         {
-            var lv = list as ListView;
-            if (lv != null && lv.IsRefreshing) Line(depth, "(refreshing)");
-            if (lv?.HeaderElement is Element header) Walk(header, depth);
-            var items = (Prop(list, "ItemsSource") as IEnumerable)?.Cast<object>().ToList() ?? new List<object>();
-            if (lv != null) {
-                var cells = ((ITemplatedItemsView<Cell>)lv).TemplatedItems;
-                for (int i = 0; i < items.Count; i++) {
-                    var cell = cells[i];
-                    var n = Add("row", lv, lv, items[i], i);
-                    Line(depth, "[" + n + "] row " + (i + 1) + (Equals(lv.SelectedItem, items[i]) ? " (selected)" : "") + ":");
-                    Cell(cell, depth + 1);
-                }
-            } else {
-                var cache = rowViews.GetOrCreateValue(list);
-                var template = Prop(list, "ItemTemplate") as DataTemplate;
-                foreach (var gone in cache.Keys.Except(items).ToList()) cache.Remove(gone);
-                for (int i = 0; i < items.Count; i++) {
-                    if (!cache.TryGetValue(items[i], out var v) && template != null) {
-                        var t = template is DataTemplateSelector sel ? sel.SelectTemplate(items[i], (BindableObject)list) : template;
-                        var content = t.CreateContent();
-                        v = content as View ?? (content as ViewCell)?.View;
-                        if (content is Element ce) ce.Parent = (Element)list;
-                        if (content is BindableObject b) b.BindingContext = items[i];
-                        if (v != null) cache[items[i]] = v;
-                    }
-                    Line(depth, "row " + (i + 1) + ":");
-                    Walk(v, depth + 1);
-                }
+            if (lv.IsRefreshing) Line(depth, "(refreshing)");
+            if (lv.HeaderElement is Element header) Walk(header, depth);
+            var items = lv.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
+            var cells = ((ITemplatedItemsView<Cell>)lv).TemplatedItems;
+            for (int i = 0; i < items.Count; i++) {
+                var n = Add("row", lv, lv, items[i], i);
+                Line(depth, "[" + n + "] row " + (i + 1) + (Equals(lv.SelectedItem, items[i]) ? " (selected)" : "") + ":");
+                Cell(cells[i], depth + 1);
             }
-            if (lv?.FooterElement is Element footer) Walk(footer, depth);
+            if (lv.FooterElement is Element footer) Walk(footer, depth);
         }
 
         void Cell(Cell cell, int depth)
