@@ -24,8 +24,7 @@ namespace TelraRo.ViewModels
     {
         IEngine InstaApi;
         ITextAnayser TextAnayser;
-        NotifyTaskCompletion<SavedCollectionsRespons> _collections;
-        public NotifyTaskCompletion<SavedCollectionsRespons> Collections { get => _collections; set { _collections = value; RaisePropertyChanged(() => Collections); } }
+        public NotifyTaskCompletion<SavedCollectionsRespons> Collections { get; set; }
         string _searchQuery;
         string _searchMessage;
         string _selectedDropDownItem;
@@ -46,8 +45,7 @@ namespace TelraRo.ViewModels
                 ShowMessage =!string.IsNullOrEmpty(value);
                 RaisePropertyChanged(() => ShowMessage);
             } }
-        NotifyTaskCompletion<List<MediaOrAd>> _items;
-        public NotifyTaskCompletion<List<MediaOrAd>> Items { get => _items; set { _items = value; RaisePropertyChanged(() => Items); } }
+        public NotifyTaskCompletion<List<MediaOrAd>> Items { get;set; }
         List<MediaOrAd> LastSearchResult { get; set; }
         public string SearchQuery { get => _searchQuery; set {
                 _searchQuery = value;

@@ -30,8 +30,7 @@ namespace TelraRo.ViewModels
                                                (o as SearchResult).Url);
                                        }));
 
-        NotifyTaskCompletion<List<SearchResult>> _items;
-        public NotifyTaskCompletion<List<SearchResult>> Items { get => _items; set { _items = value; RaisePropertyChanged(() => Items); } }
+        public NotifyTaskCompletion<List<SearchResult>> Items { get; set; }
 
         public SimilarItemsPageVm(IGoogleScrapper backend)
         {

@@ -38,7 +38,12 @@ namespace UniMvvm.ViewModels.Base
 
         public void RaisePropertyChanged<T>(Expression<Func<T>> property) => RaisePropertyChanged(property.GetPropertyName());
 
+        /// <summary>
+        /// Posted to the main thread: views update there, and a change raised just before the
+        /// property is set reaches them with the new value.
+        /// </summary>
         public void RaisePropertyChanged(string propertyName) =>
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName)));
     }
 }
