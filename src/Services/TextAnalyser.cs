@@ -16,8 +16,7 @@ namespace TelraRo.Services
 
         public string AnalyseCaption(string caption)
         {
-            // An analysed caption already holds links; analysing it again would break them.
-            if (string.IsNullOrEmpty(caption) || caption.Contains("<a href=\""))
+            if (string.IsNullOrEmpty(caption))
             {
                 return caption;
             }

@@ -86,6 +86,7 @@ namespace Phone
                 phone.App = AppGlue.CreateApp();
                 phone.App.DescendantAdded += (s, e) => phone.Hook(e.Element as NavigationPage);
                 phone.App.SendStart();
+                phone.UpdateAppearing();
             }, null);
             phone.Settle();
             return phone;
@@ -125,12 +126,13 @@ namespace Phone
                 Dialog open;
                 lock (dialogs) open = dialogs.FirstOrDefault();
                 if (open != null) {
+                    Print("> " + line);
                     Answer(open, line);
                     Settle();
                 } else {
                     TimeSpan? wait = null;
                     var cmd = line.Trim();
-                    if (cmd.StartsWith("wait", StringComparison.OrdinalIgnoreCase)) {
+                    if (cmd == "wait" || cmd.StartsWith("wait ")) {
                         Print("> " + cmd);
                         var arg = cmd.Substring(4).Trim();
                         if (double.TryParse(arg.Length == 0 ? "1" : arg, NumberStyles.Float, CultureInfo.InvariantCulture, out var secs)) wait = TimeSpan.FromSeconds(secs);
@@ -167,13 +169,22 @@ namespace Phone
                 Answer(open, answer);
             }
             if (IsOff) return;
-            UpdateAppearing();
             DrawScreen(false);
         }
 
         void DrawScreen(bool onlyIfChanged)
         {
-            screen = ScreenText.Render(App, loading == null ? null : "(loading: " + loading + ")");
+            // Drawing builds list cells: any work they start belongs to the main loop.
+            var old = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(loop);
+            try {
+                screen = ScreenText.Render(App, loading == null ? null : "(loading: " + loading + ")");
+            } catch (Exception e) {
+                Print("! screen: " + OneLine(e));
+                return;
+            } finally {
+                SynchronizationContext.SetSynchronizationContext(old);
+            }
             if (onlyIfChanged && screen.Text == printed) return;
             printed = screen.Text;
             Print(screen.Text.TrimEnd());
@@ -440,18 +451,8 @@ namespace Phone
                 case "check":
                     ((CheckBox)t.Element).IsChecked = !((CheckBox)t.Element).IsChecked;
                     break;
-                case "html":
-                    Print("! tap a word with: link " + t.Number + " WORD");
-                    break;
-                case "web":
-                    Print("! open a page with: type " + t.Number + " URL");
-                    break;
-                case "entry":
-                case "editor":
-                    Print("! type into it with: type " + t.Number + " TEXT");
-                    break;
-                case "picker":
-                    Print("! choose with: pick " + t.Number + " ITEM");
+                default:
+                    Print("! [" + t.Number + "] is a " + t.Kind + ": use " + (t.Kind == "html" ? "link N WORD" : t.Kind == "picker" ? "pick N ITEM" : "type N TEXT"));
                     break;
             }
         }

@@ -234,18 +234,8 @@ namespace Phone
 
         public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes)
         {
-            switch (size) {
-                case NamedSize.Micro: return 10;
-                case NamedSize.Small: return 14;
-                case NamedSize.Medium: return 17;
-                case NamedSize.Large: return 22;
-                case NamedSize.Body: return 16;
-                case NamedSize.Caption: return 12;
-                case NamedSize.Header: return 14;
-                case NamedSize.Subtitle: return 16;
-                case NamedSize.Title: return 24;
-                default: return 14;
-            }
+            var sizes = new[] { 14d, 10, 14, 17, 22, 16, 14, 24, 16, 12 }; // Default, Micro … Caption
+            return sizes[Math.Clamp((int)size, 0, sizes.Length - 1)];
         }
 
         public Color GetNamedColor(string name) => Color.Default;

@@ -14,7 +14,6 @@ namespace Phone
             while (!phone.IsOff && (line = Console.ReadLine()) != null) {
                 if (line.Trim().Length == 0 && !phone.DialogOpen) continue;
                 if (line.TrimStart().StartsWith("#") && !phone.DialogOpen) continue;
-                if (Console.IsInputRedirected && phone.DialogOpen) Console.WriteLine("> " + line);
                 phone.Send(line);
                 if (line.Trim() == "quit" && phone.IsOff) break;
             }

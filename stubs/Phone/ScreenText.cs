@@ -92,14 +92,13 @@ namespace Phone
                 var children = ((IEnumerable)multi.GetType().GetProperty("Children").GetValue(multi)).Cast<Page>().ToList();
                 var current = multi is TabbedPage tp ? tp.CurrentPage : ((CarouselPage)multi).CurrentPage;
                 sb.AppendLine((multi is TabbedPage ? "tabs: " : "pages: ") + string.Join("  ", children.Select((c, i) =>
-                    (i + 1) + "." + (string.IsNullOrEmpty(c.Title) ? c.GetType().Name : Short(c.Title, 30)) + (c == current ? "*" : ""))));
+                    (i + 1) + (string.IsNullOrEmpty(c.Title) ? "" : "." + Short(c.Title, 30)) + (c == current ? "*" : ""))));
             }
             var tools = Chain.SelectMany(p => p.ToolbarItems).Distinct().ToList();
             if (tools.Count > 0) {
                 sb.AppendLine("toolbar: " + string.Join("  ", tools.Select(t => "[" + Add("toolbar", t) + "] " + (string.IsNullOrEmpty(t.Text) ? ImageText(t.IconImageSource) : Short(t.Text, 30)))));
             }
             if (leaf is ContentPage cp) Walk(cp.Content, 0);
-            else if (leaf is TemplatedPage) sb.AppendLine("(" + leaf.GetType().Name + ")");
         }
 
         static List<TapGestureRecognizer> Taps(IEnumerable<IGestureRecognizer> recognizers) =>
@@ -219,16 +218,18 @@ namespace Phone
             }
         }
 
-        /// <summary>What a tap area shows first: a text or an icon.</summary>
-        static string Summary(Element e)
+        /// <summary>What a tap area shows: its first text, else its first picture.</summary>
+        static string Summary(Element e) => Find(e, true) ?? Find(e, false);
+
+        static string Find(Element e, bool text)
         {
             if (e is VisualElement ve && !ve.IsVisible) return null;
             switch (e) {
-                case Label l when !string.IsNullOrWhiteSpace(TextOf(l)): return Q(TextOf(l), 40);
-                case Image i: return ImageText(i.Source);
-                case Button b: return Q(b.Text, 40);
+                case Label l when text && !string.IsNullOrWhiteSpace(TextOf(l)): return Q(TextOf(l), 40);
+                case Button b when text: return Q(b.Text, 40);
+                case Image i when !text: return ImageText(i.Source);
             }
-            return e.LogicalChildren.Select(Summary).FirstOrDefault(t => t != null);
+            return e.LogicalChildren.Select(c => Find(c, text)).FirstOrDefault(t => t != null);
         }
 
         void Html(Label label, int depth)
@@ -273,7 +274,11 @@ namespace Phone
             for (int i = 0; i < items.Count; i++) {
                 var n = Add("row", lv, lv, items[i], i);
                 Line(depth, "[" + n + "] row " + (i + 1) + (Equals(lv.SelectedItem, items[i]) ? " (selected)" : "") + ":");
-                Cell(cells[i], depth + 1);
+                try {
+                    Cell(cells[i], depth + 1);
+                } catch (Exception ex) {
+                    Line(depth + 1, "! " + PhoneRunner.OneLine(ex));
+                }
             }
             if (lv.FooterElement is Element footer) Walk(footer, depth);
         }

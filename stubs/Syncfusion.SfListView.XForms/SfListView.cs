@@ -23,6 +23,11 @@ namespace Syncfusion.ListView.XForms
 
     public class SfListView : Xamarin.Forms.ListView
     {
+        // Not RetainElement: that strategy refuses to swap a template selector once set.
+        public SfListView() : base(ListViewCachingStrategy.RecycleElement)
+        {
+        }
+
         public static readonly BindableProperty AutoFitModeProperty =
             BindableProperty.Create(nameof(AutoFitMode), typeof(AutoFitMode), typeof(SfListView), AutoFitMode.None,
                 propertyChanged: (b, o, n) => ((SfListView)b).HasUnevenRows = (AutoFitMode)n != AutoFitMode.None);
