@@ -396,6 +396,22 @@ namespace Phone
                     AppGlue.Open(arg1, args);
                     return;
                 }
+                case "refresh":
+                case "scroll": {
+                    // A pull on the list of row N, or a scroll that takes rows 1..N off the screen.
+                    var t = Find(arg1, "row");
+                    if (t == null) return;
+                    var list = (ListView)t.Owner;
+                    var controller = (IListViewController)list;
+                    if (name == "refresh") {
+                        if (list.IsPullToRefreshEnabled) controller.SendRefreshing();
+                        else Print("! that list cannot be refreshed");
+                        return;
+                    }
+                    var cells = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+                    for (var i = 0; i <= t.Index; i++) controller.SendCellDisappearing(cells[i]);
+                    return;
+                }
                 case "applink":
                     if (!Uri.TryCreate(arg1, UriKind.Absolute, out var uri)) {
                         Print("! applink: an absolute URL expected");
@@ -404,7 +420,7 @@ namespace Phone
                     App.SendOnAppLinkRequestReceived(uri);
                     return;
                 default:
-                    Print("! unknown command: " + name + " (tap, type, enter, pick, link, tab, back, open, applink, wait, show, quit)");
+                    Print("! unknown command: " + name + " (tap, type, enter, pick, link, tab, back, refresh, scroll, open, applink, wait, show, quit)");
                     return;
             }
         }
