@@ -25,7 +25,7 @@ namespace TelraRo.Views {
         /// </summary>
         private void Entry_OnTextChanged(object sender, TextChangedEventArgs e) {
             ((UrlRepositoryPageVm) BindingContext).SearchText =
-                new NotifyTaskCompletion<string>(Task.Run(() => e.NewTextValue));
+                new NotifyTaskCompletion<string>(Task.FromResult(e.NewTextValue));
         }
     }
 }
