@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Newtonsoft.Json.Linq;
 using TelraRo.Models.Backend;
 using TelraRo.Services.Interfaces;
 using UniMvvm.DataServices.Interfaces;
@@ -39,21 +38,10 @@ namespace TelraRo.Services
             Call(() => http.PostAsync<BizResponse<AuthResponse>>(Url("/api/account/resetpassword"), model));
 
         /// <summary>
-        /// Data is whether the post was linked; the server answers true or {isSuccessful, message},
-        /// and a refusal puts its message in Errors.
+        /// Data is whether the post was linked; a refusal comes with its message in Errors.
         /// </summary>
-        public async Task<BizResponse<bool>> ListIfluencerItem(BloggerPostRequest model)
-        {
-            var res = await Call(() => http.PostAsync<BizResponse<JToken>>(Url("/api/influencer/posts"), model));
-            var reply = !res.HasError && res.Data.Type == JTokenType.Object ? res.Data.ToObject<AuthResponse>() : null;
-            var linked = !res.HasError && (reply?.IsSuccessful ?? (res.Data.Type == JTokenType.Boolean && (bool) res.Data));
-            if (!linked && !res.HasError)
-            {
-                res.Errors.Insert(0, reply?.Message ?? "The post could not be linked");
-            }
-
-            return new BizResponse<bool> { Data = linked, HasError = res.HasError, Errors = res.Errors };
-        }
+        public Task<BizResponse<bool>> ListIfluencerItem(BloggerPostRequest model) =>
+            Call(() => http.PostAsync<BizResponse<bool>>(Url("/api/influencer/posts"), model));
 
         public Task<BizResponse<BloggerPostsResponse>> GetInfluencerItems(string store, int page) =>
             Call(() => http.GetAsync<BizResponse<BloggerPostsResponse>>(
