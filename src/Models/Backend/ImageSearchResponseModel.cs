@@ -30,9 +30,4 @@ namespace TelraRo.Models.Backend
         public string ImageUrl { get; set; }
         public string Url { get; set; }
     }
-
-    public class ImageSearchUrlRequest
-    {
-        public string Url { get; set; }
-    }
 }
