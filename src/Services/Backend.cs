@@ -38,10 +38,14 @@ namespace TelraRo.Services
             Call(() => http.PostAsync<BizResponse<AuthResponse>>(Url("/api/account/resetpassword"), model));
 
         /// <summary>
-        /// Data is whether the post was linked; a refusal comes with its message in Errors.
+        /// Data is whether the post was linked; the server answers a refusal with data null and
+        /// its message in Errors.
         /// </summary>
-        public Task<BizResponse<bool>> ListIfluencerItem(BloggerPostRequest model) =>
-            Call(() => http.PostAsync<BizResponse<bool>>(Url("/api/influencer/posts"), model));
+        public async Task<BizResponse<bool>> ListIfluencerItem(BloggerPostRequest model)
+        {
+            var res = await Call(() => http.PostAsync<BizResponse<bool?>>(Url("/api/influencer/posts"), model));
+            return new BizResponse<bool> { Data = res.Data == true, HasError = res.HasError, Errors = res.Errors };
+        }
 
         public Task<BizResponse<BloggerPostsResponse>> GetInfluencerItems(string store, int page) =>
             Call(() => http.GetAsync<BizResponse<BloggerPostsResponse>>(
@@ -63,31 +67,14 @@ namespace TelraRo.Services
 
         static async Task<BizResponse<T>> Call<T>(Func<Task<BizResponse<T>>> request)
         {
-            BizResponse<T> res;
             try
             {
-                res = await request();
+                return await request();
             }
             catch (Exception e)
             {
-                return Failed<T>(e.Message);
+                return new BizResponse<T> { HasError = true, Errors = new List<string> { e.Message } };
             }
-
-            if (res == null || (!res.HasError && res.Data == null))
-            {
-                return Failed<T>("The server sent no answer");
-            }
-
-            res.Errors = res.Errors ?? new List<string>();
-            if (res.HasError && res.Errors.Count == 0)
-            {
-                res.Errors.Add("Please Try Again");
-            }
-
-            return res;
         }
-
-        static BizResponse<T> Failed<T>(string message) =>
-            new BizResponse<T> { HasError = true, Errors = new List<string> { message } };
     }
 }
