@@ -35,12 +35,11 @@ namespace TelraRo.ViewModels
             });
             MessagingCenter.Subscribe<InstagramPostPhotoPage, string>(this, "PostPhoto", async (page,s) =>
             {
+                // Requests that arrive while a pick is still running are ignored.
+                if (IsPickingFile)
+                    return;
                 try
                 {
-                    // Requests that arrive while a pick is still running are ignored.
-                    if (IsPickingFile)
-                        return;
-
                     var status = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Storage);
                     if (status != PermissionStatus.Granted)
                     {
@@ -71,8 +70,8 @@ namespace TelraRo.ViewModels
                                 var fileData = await CrossFilePicker.Current.PickFile();
                                 fileName = fileData?.FilePath;
 
-                                // Cancelling the picker ends the flow here; the lines after the
-                                // catch still reset the flag and change tab.
+                                // Cancelling the picker ends the flow here; the finally still
+                                // resets the flag and changes tab.
                                 if (string.IsNullOrEmpty(fileName))
                                 {
                                     return;
@@ -89,7 +88,7 @@ namespace TelraRo.ViewModels
                                 Title = "Enter Your Url"
                             });
                             // On cancel the method returns before this point and the flag is
-                            // cleared after the catch.
+                            // cleared in the finally.
                             if (!input.Ok)
                                 return;
                             IsPickingFile = false;
@@ -151,10 +150,13 @@ namespace TelraRo.ViewModels
                     }
                 }
                 catch (Exception e) { }
-                // Runs after success, an early return or an exception, so the flag never stays
-                // set.
-                IsPickingFile = false;
-                page?.ChangeTab();
+                finally
+                {
+                    // Runs after success, an early return or an exception, so the flag never
+                    // stays set.
+                    IsPickingFile = false;
+                    page?.ChangeTab();
+                }
             });
         }
         #endregion

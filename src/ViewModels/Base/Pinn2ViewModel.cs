@@ -481,11 +481,15 @@ namespace TelraRo.ViewModels.Base
             }
             catch
             {
-                // IsBusy stays true on this return and the empty-result return below.
+                IsBusy = false;
                 return;
             }
 
-            if (users?.users == null || !users.users.Any()) return;
+            if (users?.users == null || !users.users.Any())
+            {
+                IsBusy = false;
+                return;
+            }
             var li = users.users.Select(a => a.username).ToList();
             // The reverse, add, reverse sequence puts the hashtag entry first; "big shoes" becomes
             // "#big_shoes".
