@@ -1,5 +1,3 @@
-// A label whose Text is HTML; the platform renderer shows its links and calls SendNavigated
-// with the href of the tapped one.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,6 +7,10 @@ using Xamarin.Forms;
 
 namespace TelraRo.Renderers
 {
+    /// <summary>
+    /// A label whose Text is HTML; the platform renderer shows its links and calls SendNavigated
+    /// with the href of the tapped one.
+    /// </summary>
     public class HtmlLabel : Label
     {
         public event EventHandler<WebNavigatingEventArgs> Navigated;

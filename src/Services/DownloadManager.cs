@@ -8,7 +8,6 @@ namespace TelraRo.Services
 {
     public enum DownloadFileStatus
     {
-        INITIALIZED,
         RUNNING,
         COMPLETED,
         FAILED
@@ -65,9 +64,8 @@ namespace TelraRo.Services
 
                 file.Status = DownloadFileStatus.COMPLETED;
             }
-            catch (Exception e)
+            catch
             {
-                file.StatusDetails = e.Message;
                 file.Status = DownloadFileStatus.FAILED;
             }
         }
@@ -96,7 +94,6 @@ namespace TelraRo.Services
             volatile int status;
             public string Url { get; set; }
             public DownloadFileStatus Status { get => (DownloadFileStatus) status; set => status = (int) value; }
-            public string StatusDetails { get; set; }
             public string DestinationPathName { get; set; }
         }
     }

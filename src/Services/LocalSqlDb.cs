@@ -27,17 +27,9 @@ namespace TelraRo.Services
             return await database.Table<LikedItems>().OrderByDescending(a => a.Id).ToListAsync();
         }
 
-        /// <summary>
-        /// An item already liked (same image and shop address) is not stored twice.
-        /// </summary>
         public async Task<int> SaveLikedItemAsync(LikedItems item)
         {
             await created.Value;
-            if (await Find(item.SavedUrl, item.DestUrl) != null)
-            {
-                return 0;
-            }
-
             return await database.InsertAsync(item);
         }
 

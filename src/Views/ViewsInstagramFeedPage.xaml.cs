@@ -3,11 +3,13 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using TelraRo.ViewModels;
+using Syncfusion.ListView.XForms;
 using Instagram.Api.Private.Client.TimeLine;
 using TelraRo.Services;
 using TelraRo.Views.Shopping;
 using System.Runtime.CompilerServices;
 using ImageCircle.Forms.Plugin.Abstractions;
+using Syncfusion.SfPullToRefresh.XForms;
 
 
 namespace TelraRo.Views

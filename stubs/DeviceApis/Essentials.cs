@@ -1,7 +1,7 @@
 // Stand-in for Xamarin.Essentials (the phone's device APIs) on the console phone: secure storage
 // and version tracking persist in one JSON file in the phone's data folder, the clipboard keeps
-// its text, browser and map launches are printed on the screen, the display is a fixed
-// 1080 x 1920, there is no last known location, and distances are great-circle distances.
+// its text, browser and map launches are printed on the screen, the display has a fixed
+// width of 1080, there is no last known location, and distances are great-circle distances.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -67,17 +67,12 @@ namespace Xamarin.Essentials
 
     public static class VersionTracking
     {
-        // Records this launch (also done by the first use of SecureStorage or IsFirstLaunchEver).
-        public static void Track() => PhoneStore.Use(d => d.Launches, false);
-
         public static bool IsFirstLaunchEver => PhoneStore.IsFirstLaunch;
     }
 
     public static class Clipboard
     {
         static string text;
-
-        public static bool HasText => !string.IsNullOrEmpty(text);
 
         public static Task SetTextAsync(string value)
         {
@@ -107,7 +102,6 @@ namespace Xamarin.Essentials
 
     public enum NavigationMode
     {
-        None,
         Default
     }
 
@@ -129,16 +123,9 @@ namespace Xamarin.Essentials
 
     public struct DisplayInfo
     {
-        public DisplayInfo(double width, double height, double density)
-        {
-            Width = width;
-            Height = height;
-            Density = density;
-        }
+        public DisplayInfo(double width) => Width = width;
 
         public double Width { get; }
-        public double Height { get; }
-        public double Density { get; }
     }
 
     public class DisplayInfoChangedEventArgs : EventArgs
@@ -150,7 +137,7 @@ namespace Xamarin.Essentials
 
     public static class DeviceDisplay
     {
-        public static DisplayInfo MainDisplayInfo => new DisplayInfo(1080, 1920, 1);
+        public static DisplayInfo MainDisplayInfo => new DisplayInfo(1080);
 
         // The phone's display never changes.
         public static event EventHandler<DisplayInfoChangedEventArgs> MainDisplayInfoChanged { add { } remove { } }

@@ -21,7 +21,6 @@ namespace Instagram.Api.Private.Client.TimeLine
         public Locations.Items.Location Location { get; set; }
         public long LikeCount { get; set; }
         public long CommentCount { get; set; }
-        public bool HasLiked { get; set; }
         public int OriginalWidth { get; set; }
         public int OriginalHeight { get; set; }
         public ImageVersions2 ImageVersions2 { get; set; }

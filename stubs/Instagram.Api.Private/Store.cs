@@ -137,7 +137,6 @@ namespace Instagram.Api.Private
                 Location = ToLocation(Data.Places.FirstOrDefault(a => a.Pk == p.Place)),
                 LikeCount = p.Likes + (set?.Count ?? 0),
                 CommentCount = p.Comments,
-                HasLiked = set != null && Current != null && set.Contains(Current.Pk),
                 OriginalWidth = Size,
                 OriginalHeight = Size,
                 ImageVersions2 = Image(p.Img[0]),

@@ -328,7 +328,7 @@ namespace Phone
                     return;
                 }
                 case "type": {
-                    var t = Find(arg1, "entry", "editor", "web");
+                    var t = Find(arg1, "entry", "web");
                     if (t == null) return;
                     if (t.Element is InputView input) input.Text = rest;
                     else Navigate((WebView)t.Element, rest.Trim());
@@ -460,12 +460,6 @@ namespace Phone
                     break;
                 case "tool":
                     t.Owner.GetType().GetMethod("RaiseToolbarItemSelected").Invoke(t.Owner, new[] { t.Element });
-                    break;
-                case "switch":
-                    ((Switch)t.Element).IsToggled = !((Switch)t.Element).IsToggled;
-                    break;
-                case "check":
-                    ((CheckBox)t.Element).IsChecked = !((CheckBox)t.Element).IsChecked;
                     break;
                 default:
                     Print("! [" + t.Number + "] is a " + t.Kind + ": use " + (t.Kind == "html" ? "link N WORD" : t.Kind == "picker" ? "pick N ITEM" : "type N TEXT"));

@@ -13,10 +13,9 @@ namespace Phone
     public sealed class Target
     {
         public int Number;
-        public string Kind;       // toolbar, button, tap, entry, editor, picker, html, row, pin, web, tool, switch, check
+        public string Kind;       // toolbar, button, tap, span, entry, picker, html, row, pin, web, tool
         public object Element;    // the element (or toolbar item, pin, editor tool)
         public object Owner;      // the list of a row, the label of a span, the map of a pin, the editor of a tool
-        public object Item;       // a row's item
         public int Index;         // a row's index
     }
 
@@ -43,7 +42,6 @@ namespace Phone
                     NavigationPage n => n.CurrentPage,
                     TabbedPage t => t.CurrentPage,
                     CarouselPage c => c.CurrentPage,
-                    FlyoutPage f => f.Detail,
                     _ => null
                 };
             }
@@ -67,9 +65,9 @@ namespace Phone
 
         static string Q(string text, int max = MaxText) => "\"" + Short(text, max) + "\"";
 
-        int Add(string kind, object element, object owner = null, object item = null, int index = 0)
+        int Add(string kind, object element, object owner = null, int index = 0)
         {
-            var t = new Target { Number = Targets.Count + 1, Kind = kind, Element = element, Owner = owner, Item = item, Index = index };
+            var t = new Target { Number = Targets.Count + 1, Kind = kind, Element = element, Owner = owner, Index = index };
             Targets.Add(t);
             return t.Number;
         }
@@ -164,9 +162,6 @@ namespace Phone
                     Line(depth, "[" + Add("entry", entry) + "] entry " + Q(entry.Placeholder, 40) + ": " +
                         (entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : Short(entry.Text)));
                     return;
-                case Editor editor:
-                    Line(depth, "[" + Add("editor", editor) + "] editor " + Q(editor.Placeholder, 40) + ": " + Short(editor.Text));
-                    return;
                 case Button button:
                     Line(depth, "[" + Add("button", button) + "] button " + Q(button.Text, 50) + (button.IsEnabled ? "" : " (disabled)"));
                     return;
@@ -179,12 +174,6 @@ namespace Phone
                 case Picker picker:
                     Line(depth, "[" + Add("picker", picker) + "] picker " + Q(picker.Title, 40) + ": " + string.Join(" | ",
                         picker.Items.Select((t, i) => (i + 1) + "." + Short(t, 30) + (i == picker.SelectedIndex ? "*" : ""))));
-                    return;
-                case Switch sw:
-                    Line(depth, "[" + Add("switch", sw) + "] switch: " + (sw.IsToggled ? "on" : "off"));
-                    return;
-                case CheckBox check:
-                    Line(depth, "[" + Add("check", check) + "] checkbox: " + (check.IsChecked ? "checked" : "unchecked"));
                     return;
                 case WebView web:
                     Line(depth, "[" + Add("web", web) + "] web: " + (web.Source is UrlWebViewSource u ? Short(u.Url, 80) : web.Source == null ? "(blank)" : "(html)"));
@@ -272,7 +261,7 @@ namespace Phone
             var items = lv.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
             var cells = ((ITemplatedItemsView<Cell>)lv).TemplatedItems;
             for (int i = 0; i < items.Count; i++) {
-                var n = Add("row", lv, lv, items[i], i);
+                var n = Add("row", lv, lv, i);
                 Line(depth, "[" + n + "] row " + (i + 1) + (Equals(lv.SelectedItem, items[i]) ? " (selected)" : "") + ":");
                 try {
                     Cell(cells[i], depth + 1);
@@ -285,20 +274,7 @@ namespace Phone
 
         void Cell(Cell cell, int depth)
         {
-            switch (cell) {
-                case ViewCell vc:
-                    Walk(vc.View, depth);
-                    break;
-                case TextCell tc:
-                    Line(depth, Q(tc.Text) + (string.IsNullOrEmpty(tc.Detail) ? "" : " - " + Short(tc.Detail, 60)));
-                    break;
-                case SwitchCell sc:
-                    Line(depth, Q(sc.Text) + ": " + (sc.On ? "on" : "off"));
-                    break;
-                case EntryCell ec:
-                    Line(depth, Q(ec.Label) + ": " + Short(ec.Text));
-                    break;
-            }
+            if (cell is ViewCell vc) Walk(vc.View, depth);
         }
     }
 }

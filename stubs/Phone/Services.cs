@@ -29,20 +29,12 @@ namespace Phone
         public void OpenProfile(string username) => Show("profile https://www.instagram.com/" + username);
     }
 
+    // Events go nowhere: nothing on the phone reads them.
     sealed class PhoneAnalytics : IAnalyticsService
     {
-        static readonly List<string> log = new List<string>();
-        public static IReadOnlyList<string> Events { get { lock (log) return log.ToList(); } }
+        public void LogEvent(string eventName, string parameterName, string value) { }
 
-        public void LogEvent(string eventName, string parameterName, string value)
-        {
-            lock (log) log.Add(eventName + " " + parameterName + "=" + value);
-        }
-
-        public void LogEvent(string eventName, IDictionary<string, string> parameters)
-        {
-            lock (log) log.Add(eventName + " " + string.Join(" ", (parameters ?? new Dictionary<string, string>()).Select(p => p.Key + "=" + p.Value)));
-        }
+        public void LogEvent(string eventName, IDictionary<string, string> parameters) { }
     }
 
     sealed class PhoneClose : ICloseApplication
@@ -65,18 +57,6 @@ namespace Phone
                 : new List<string>();
     }
 
-    sealed class PhoneAppleService : IPlatformAppleService
-    {
-        public string Save(Stream image)
-        {
-            var folder = Path.Combine(PhoneRunner.DataFolder, "Pictures");
-            Directory.CreateDirectory(folder);
-            var path = Path.Combine(folder, "crop-" + DateTime.Now.ToString("yyyyMMddHHmmssfff") + ".png");
-            using (var file = File.Create(path)) image.CopyTo(file);
-            return path;
-        }
-    }
-
     static class AppGlue
     {
         static bool registered;
@@ -89,7 +69,6 @@ namespace Phone
             DependencyService.Register<IAnalyticsService, PhoneAnalytics>();
             DependencyService.Register<ICloseApplication, PhoneClose>();
             DependencyService.Register<ISpecialFolders, PhoneFolders>();
-            DependencyService.Register<IPlatformAppleService, PhoneAppleService>();
             SyncfusionLicenseProvider.UnlicensedNotice += text => PhoneRunner.Current?.Print("[notice] " + text);
         }
 

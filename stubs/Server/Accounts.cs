@@ -10,7 +10,6 @@ public class Accounts
     {
         public string Id, Email, Password, Name, Code, ResetToken;
         public bool Verified;
-        public int WrongCodes;
         public List<string> Stores = new();
     }
 
@@ -46,7 +45,6 @@ public class Accounts
             a.Password = m.Password;
             a.Name = m.Name;
             a.Code = NewCode();
-            a.WrongCodes = 0;
             if (a.Stores.Count == 0)
             {
                 var store = string.Concat((string.IsNullOrWhiteSpace(m.SocialPage) ? email.Split('@')[0] : m.SocialPage.Trim()).Where(c => char.IsLetterOrDigit(c) || c == '.' || c == '_')).ToLowerInvariant();
@@ -75,12 +73,7 @@ public class Accounts
                 a.Code = null;
                 return Answer(true, "Your email is verified", a);
             }
-            if (++a.WrongCodes < 3)
-                return Answer(false, "The verification code is wrong");
-            a.Code = NewCode();
-            a.WrongCodes = 0;
-            SendCode(a);
-            return Answer(true, "Too many wrong codes: we sent you a new verification code.", null, true);
+            return Answer(false, "The verification code is wrong");
         }
     }
 
@@ -118,7 +111,6 @@ public class Accounts
                 return Answer(false, "The password must be at least 6 letters long");
             a.Password = m.NewPassword;
             a.ResetToken = null;
-            a.Verified = true;
             return Answer(true, "Your password was changed, you can sign in now");
         }
     }

@@ -13,7 +13,7 @@ public static class Catalogue
     public static readonly Product[] Products =
     {
         new("p1", "Red Midi Dress", "Round-neck midi dress in cherry red", "49.99", "usd", "https://shop.example/dresses/red-midi"),
-        new("p2", "Two-Tone Rain Jacket", "Yellow and navy jacket with a sky-blue pocket", "89.50", "eur", "https://modehaus.example/jackets/two-tone"),
+        new("p2", "Two-Tone Rain Jacket", "Yellow and navy jacket with a sky-blue pocket", "89.50", "eur", "https://www.instagram.com/modehaus/"),
         new("p3", "Green Canvas Tote", "Sturdy canvas tote bag", "25", "", "https://bags.example/tote-green"),
         new("p4", "Striped Knit Top", "Orange and black striped top", "12.50", "usd", "https://shop.example/tops/striped-knit"),
         new("p5", "Purple Check Scarf", "Soft scarf with a large check", "19.90", "eur", "https://modehaus.example/scarves/purple-check"),

@@ -88,7 +88,6 @@ app.MapGet("/searchbyimage", async (HttpRequest r, string image_url) =>
         foreach (var (p, score) in Catalogue.Rank(hash.Value).Take(4))
             rows.Add($"<div class=\"g\"><div class=\"rc\"><h3 class=\"r\"><a href=\"{H(p.ShopUrl)}\">{H(p.Title)}</a></h3>" +
                      $"<img src=\"{H(Base(r) + "/images/products/" + p.Id + ".png")}\"><span class=\"st\">{H(p.Desc)} ({score:P0} match)</span></div></div>");
-        rows.Insert(1, "<div class=\"g\"><div class=\"rc\"><h3 class=\"r\"><a href=\"https://www.instagram.com/explore/tags/fashion/\">#fashion on Instagram</a></h3></div></div>");
     }
     var body = hash != null ? "" : $"<p>{H(error ?? "The image could not be read")}</p>";
     return Results.Content($"<!doctype html><html><head><title>Google Search</title></head><body>{body}<div id=\"ires\">{string.Concat(rows)}</div></body></html>", "text/html; charset=utf-8");

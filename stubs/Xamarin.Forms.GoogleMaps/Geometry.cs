@@ -13,7 +13,6 @@ namespace Xamarin.Forms.GoogleMaps
         public double Meters { get; }
         public double Kilometers => Meters / 1000;
 
-        public static Distance FromMeters(double meters) => new Distance(meters);
         public static Distance FromKilometers(double kilometers) => new Distance(kilometers * 1000);
     }
 
@@ -53,14 +52,12 @@ namespace Xamarin.Forms.GoogleMaps
 
     public sealed class BitmapDescriptor
     {
-        internal BitmapDescriptor(Color color) => Color = color;
-
-        public Color Color { get; }
+        internal BitmapDescriptor() { }
     }
 
     public static class BitmapDescriptorFactory
     {
-        public static BitmapDescriptor DefaultMarker(Color color) => new BitmapDescriptor(color);
+        public static BitmapDescriptor DefaultMarker(Color color) => new BitmapDescriptor();
     }
 
     public class Pin

@@ -1,4 +1,3 @@
-// True when the bound value is set: null, an empty string or a null nullable gives false.
 using System;
 using System.Globalization;
 using Xamarin.Forms;
@@ -6,6 +5,9 @@ using Xamarin.Forms.Xaml;
 
 namespace TelraRo.FormsTools.Converters
 {
+    /// <summary>
+    /// True when the bound value is set: null, an empty string or a null nullable gives false.
+    /// </summary>
     public class NullValueBoolConverter : IValueConverter, IMarkupExtension
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)

@@ -1,10 +1,12 @@
-// Find It category name to its logo image, e.g. "Fashion" -> category_fashion.png.
 using System;
 using System.Globalization;
 using Xamarin.Forms;
 
 namespace TelraRo.FormsTools.Converters
 {
+    /// <summary>
+    /// Find It category name to its logo image, e.g. "Fashion" -> category_fashion.png.
+    /// </summary>
     public class UrlCategoryToCaetgoryLogoConveter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)

@@ -12,9 +12,7 @@ namespace TelraRo.Services.Interfaces
 
     public interface IDownloadFile
     {
-        string Url { get; }
         DownloadFileStatus Status { get; }
-        string StatusDetails { get; }
         string DestinationPathName { get; }
     }
 }

@@ -1,10 +1,11 @@
-// Binds to a task: Result and the state properties change when the task ends.
-using System;
 using System.ComponentModel;
 using System.Threading.Tasks;
 
 namespace TelraRo.ViewModels.Base
 {
+    /// <summary>
+    /// Binds to a task: Result and IsNotCompleted change when the task ends.
+    /// </summary>
     public class NotifyTaskCompletion<TResult> : INotifyPropertyChanged
     {
         public NotifyTaskCompletion(Task<TResult> task)
@@ -31,19 +32,13 @@ namespace TelraRo.ViewModels.Base
             }
             var handler = PropertyChanged;
             if (handler == null) return;
-            foreach (var name in new[] { nameof(IsCompleted), nameof(IsNotCompleted), nameof(IsFaulted), nameof(ErrorMessage), nameof(IsSuccessfullyCompleted), nameof(Result) })
-            {
-                handler(this, new PropertyChangedEventArgs(name));
-            }
+            handler(this, new PropertyChangedEventArgs(nameof(IsNotCompleted)));
+            handler(this, new PropertyChangedEventArgs(nameof(Result)));
         }
 
         public Task<TResult> Task { get; }
         public TResult Result => Task.Status == TaskStatus.RanToCompletion ? Task.Result : default(TResult);
-        public bool IsCompleted => Task.IsCompleted;
         public bool IsNotCompleted => !Task.IsCompleted;
-        public bool IsSuccessfullyCompleted => Task.Status == TaskStatus.RanToCompletion;
-        public bool IsFaulted => Task.IsFaulted;
-        public string ErrorMessage => Task.Exception?.InnerException?.Message;
 
         public event PropertyChangedEventHandler PropertyChanged;
     }

@@ -1,4 +1,3 @@
-// An ObservableCollection that adds many items with one change notification.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
@@ -7,29 +6,19 @@ using System.Linq;
 
 namespace TelraRo.ViewModels.Base
 {
+    /// <summary>
+    /// An ObservableCollection that adds many items with one change notification.
+    /// </summary>
     public class ObservableRangeCollection<T> : ObservableCollection<T>
     {
-        public ObservableRangeCollection()
-        {
-        }
-
-        public ObservableRangeCollection(IEnumerable<T> collection) : base(collection)
-        {
-        }
-
         /// <summary>
-        /// Add appends the items and raises one Add event; Reset replaces the content and raises
-        /// Reset.
+        /// Appends the items and raises one Add event; every caller adds, so the mode is not read.
         /// </summary>
         public void AddRange(IEnumerable<T> collection, NotifyCollectionChangedAction notificationMode = NotifyCollectionChangedAction.Add)
         {
             CheckReentrancy();
             var items = collection?.ToList() ?? new List<T>();
-            if (notificationMode == NotifyCollectionChangedAction.Reset)
-            {
-                Items.Clear();
-            }
-            else if (items.Count == 0)
+            if (items.Count == 0)
             {
                 return;
             }
@@ -40,9 +29,7 @@ namespace TelraRo.ViewModels.Base
             }
             OnPropertyChanged(new PropertyChangedEventArgs(nameof(Count)));
             OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
-            OnCollectionChanged(notificationMode == NotifyCollectionChangedAction.Reset
-                ? new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset)
-                : new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, items, start));
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, items, start));
         }
     }
 }

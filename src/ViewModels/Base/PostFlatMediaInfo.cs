@@ -1,6 +1,8 @@
-// One story item reduced to its media: a video when it has a video URL, else an image.
 namespace TelraRo.ViewModels.Base
 {
+    /// <summary>
+    /// One story item reduced to its media: a video when it has a video URL, else an image.
+    /// </summary>
     public class PostFlatMediaInfo
     {
         public string Id { get; set; }

@@ -1,8 +1,10 @@
-// One user of the stories tray.
 using System.ComponentModel;
 
 namespace TelraRo.ViewModels.Base
 {
+    /// <summary>
+    /// One user of the stories tray.
+    /// </summary>
     public class StoriesModel : INotifyPropertyChanged
     {
         private bool _isSeen;

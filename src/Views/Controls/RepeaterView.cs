@@ -1,10 +1,12 @@
-// A FlexLayout that makes one child per item of ItemsSource from ItemTemplate.
 using System.Collections;
 using System.Collections.Specialized;
 using Xamarin.Forms;
 
 namespace TelraRo.Views.Controls
 {
+    /// <summary>
+    /// A FlexLayout that makes one child per item of ItemsSource from ItemTemplate.
+    /// </summary>
     public class RepeaterView : FlexLayout
     {
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource),
@@ -51,10 +53,7 @@ namespace TelraRo.Views.Controls
             if (ItemsSource == null || ItemTemplate == null) return;
             foreach (var item in ItemsSource)
             {
-                var template = ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, this) : ItemTemplate;
-                var content = template.CreateContent();
-                var view = content is ViewCell cell ? cell.View : content as View;
-                if (view == null) continue;
+                var view = (View)ItemTemplate.CreateContent();
                 view.BindingContext = item;
                 Children.Add(view);
             }
