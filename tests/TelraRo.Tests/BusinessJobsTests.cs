@@ -156,6 +156,12 @@ namespace TelraRo.Tests
             Assert.Empty(Linked(store));
 
             Send("tap " + InRow("Sneakers restock", "Link to Url"));
+            Send("not a url");
+            Assert.Contains("Please enter a valid URL", Send("Submit"));
+            Send("ok");
+            Assert.Empty(Linked(store));
+
+            Send("tap " + InRow("Sneakers restock", "Link to Url"));
             Send("shop.example/sneakers");
             Assert.Contains("Your post has been linked successfully!", Send("Submit"));
             Send("ok");

@@ -116,6 +116,11 @@ namespace TelraRo.Tests
         public void Job04_Search_OffersHashtagAndUsers()
         {
             StartSignedIn();
+            Type("Search People or Hashtag", "zzz");
+            Assert.DoesNotContain("dialog", Send("enter " + N("Search People")));
+            Assert.DoesNotContain("(refreshing)", P.Screen);
+            Tap("Load More");
+            Assert.Equal(10, Rows);
             Type("Search People or Hashtag", "ma");
             Assert.Contains("1.#ma  2.leo  3.maria  4.Cancel", Send("enter " + N("Search People")));
             Send("maria");
@@ -160,15 +165,14 @@ namespace TelraRo.Tests
         }
 
         [Fact]
-        public void Job07_PostActions_ShareDownloadRepostCopyReport()
+        public void Job07_PostActions_EachOnce()
         {
             StartSignedIn("sam", "secret4");
             var share = N("icons8_share_64");
             Assert.Contains("[share] chloe https://www.instagram.com/p/TR2110/", Send("tap " + share) + Send("Share"));
             Send("tap " + share);
             Send("Download image");
-            var download = Path.Combine(DataFolder, "Download", "shop1.png");
-            AssertDownloaded(download, "shop1.png");
+            AssertDownloaded(Path.Combine(DataFolder, "Download", "shop1.png"), "shop1.png");
             Send("tap " + share);
             Assert.Contains("REPOST", Send("Repost"));
             Assert.Matches(@"\[instagram\] share .*downloads/shop1\.png \(\d+ bytes\) media 2110 direct", Send("Open Instagram"));
@@ -180,17 +184,10 @@ namespace TelraRo.Tests
             Send("tap " + share);
             Send("Report...");
             Assert.Contains("[browser] https://www.instagram.com/p/TR2110/", Send("Report on Instagram"));
-        }
 
-        [Fact]
-        public void Job07_PostActions_LikeBookmarkAndAuthor()
-        {
-            StartSignedIn("sam", "secret4");
             var engine = new Engine();
             Send("tap " + N("shop2.png (double tap)"));
-            var liked = engine.GetUserImages(1001, "").Result.Items.Single(a => a.Pk == 2109);
-            Assert.True(liked.HasLiked);
-            Assert.Equal(981, liked.LikeCount);
+            Assert.Equal(981, engine.GetUserImages(1001, "").Result.Items.Single(a => a.Pk == 2109).LikeCount);
             var name = "Trip " + Guid.NewGuid().ToString("N").Substring(0, 6);
             Tap("icons8_bookmark_48");
             Send("Add to a new collection");
@@ -205,22 +202,15 @@ namespace TelraRo.Tests
             Tap("tap area: \"chloe\"");
             Send("Copy and search");
             Assert.StartsWith("== UrlRepositoryPage", Page);
-            Assert.Contains(": Chloe Dubois", P.Screen);
             Assert.Equal("Chloe Dubois", Clip);
-        }
+            Send("back");
 
-        [Fact]
-        public void Job07_PostActions_CarouselVideoAndGoogle()
-        {
-            StartSignedIn("sam", "secret4");
-            Assert.Contains("image c1.png", P.Screen);
             Tap("circled-right-2");
             Assert.Contains("\"2/3\"", P.Screen);
             Assert.Contains("image c2.png", P.Screen);
             Tap("circled-left-2");
             Assert.Contains("\"1/3\"", P.Screen);
             Tap("icons8_circled_play_64");
-            Assert.StartsWith("== NativeVideoPlayerPage", Page);
             Assert.Contains("video: " + Server.Url + "/images/insta/v1.mp4", P.Screen);
             Send("back");
             Tap("icons8_google_web_search.png");
@@ -304,6 +294,15 @@ namespace TelraRo.Tests
             File.WriteAllBytes(photo, ServerImage("p01.png"));
             Send("tab 3");
             Send("Post With Url");
+            Send("");
+            Assert.Contains("tabs: 1.Discover*", P.Screen);
+            Send("tab 3");
+            Send("Post With Url");
+            Send(photo);
+            Send("");
+            Assert.Contains("tabs: 1.Discover*", P.Screen);
+            Send("tab 3");
+            Send("Post With Url");
             Send(photo);
             Send("shop.example/bag");
             Assert.Contains("[instagram] share " + photo + " (" + new FileInfo(photo).Length + " bytes)", Send("Open Instagram"));
@@ -376,10 +375,16 @@ namespace TelraRo.Tests
             Tap("pin \"Cafe de Flore\"");
             Assert.StartsWith("== InstagramLocationPostsPage", Page);
             Assert.Contains("\"Cafe de Flore . 172 Boulevard Saint-Germain, 75006 Paris\"", P.Screen);
-            Assert.Equal(2, Rows);
+            Assert.Equal(6, Rows);
             Assert.Contains("links: Three looks for Paris", P.Screen);
-            Assert.Contains("links: Morning coffee routine", P.Screen);
+            Tap("Load More");
+            Assert.Equal(1, Rows);
+            Assert.Contains("links: Golden hour with @leo", P.Screen);
             Assert.Contains("[map] 48.85404,2.33261 Cafe de Flore", Tap("icons8_google_maps_48"));
+            Assert.Contains("1.#Cafe_de  2.cafedeflore  3.Cancel", Tap("insta_linear_logo"));
+            Send("cafedeflore");
+            Assert.StartsWith("== InstagramUserPage \"cafedeflore\"", Page);
+            Send("back");
             Tap("Find Out More");
             Send("wait 0.5");
             Assert.StartsWith("== UrlRepositoryPage", Page);

@@ -109,6 +109,10 @@ namespace TelraRo.Tests
         /// <summary>Starts the phone (again) on the same data folder: a new App, as after closing it.</summary>
         protected void Restart()
         {
+            // One test process runs many apps: the earlier apps' view models must be collected, or
+            // their MessagingCenter subscriptions (weakly held) also answer this app's messages.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             P = PhoneRunner.Start(dataHome: Home);
             P.QuietMs = QuietMs;
         }

@@ -119,10 +119,14 @@ namespace TelraRo.Tests
             Send("back");
             Assert.Equal("Striped Knit Top", Shown(Titles)[0]);
 
-            OnPhone(() => { ((SimilarImagesPageVm)Vm).NavigateToGoole.Execute(null); return Task.CompletedTask; });
+            Tap("button \"Search on Google\"");
             Assert.StartsWith("== WebViewPage", Page);
             var web = (Xamarin.Forms.UrlWebViewSource)((Xamarin.Forms.WebView)P.Targets[N("web:") - 1].Element).Source;
             Assert.StartsWith("https://www.google.com/searchbyimage?image_url=" + url + "&", web.Url);
+
+            Open("SimilarImagesPageVm", Product("p4"));
+            Assert.Equal("Striped Knit Top", Shown(Titles)[0]);
+            Assert.DoesNotContain("Search on Google", P.Screen);
         }
 
         [Fact]
@@ -190,7 +194,6 @@ namespace TelraRo.Tests
         {
             Open("SimilarImagesPageVm", Server.Url + "/images/products/p1.png");
             Send("tap " + InRow("Red Midi Dress", "hearts.png"));
-            Send("tap " + InRow("Purple Check Scarf", "hearts.png"));
             Send("tap " + InRow("Purple Check Scarf", "hearts.png"));
             Assert.Equal(2, App.Database.GetLikedItems().Result.Count);
 
