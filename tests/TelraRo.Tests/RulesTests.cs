@@ -5,18 +5,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using Datacollector.Insta;
 using GoogleScrapper;
 using instalist.Core.Model.InstaModels;
 using TelraRo.Models.Backend;
-using TelraRo.Services.Interfaces;
 using TelraRo.ViewModels;
-using TelraRo.ViewModels.Base;
 using UniMvvm.ViewModels;
 using Xamarin.Essentials;
-using Xamarin.Forms;
 using Xunit;
 using Xunit.Abstractions;
 
@@ -29,8 +24,7 @@ namespace TelraRo.Tests
         [Fact]
         public void Pinn2ViewModel_OpenUrl_BranchesAndSelectedSentence()
         {
-            // Branches no job test takes: a chosen word chosen again, the sentence emptied, a link
-            // without http, a post link, and Cancel on a profile link.
+            // Not in a job test: a word chosen again, the sentence emptied, a link without http, a post link, Cancel.
             SignIn();
             var vm = (InstagramFeedPageVm)Vm;
             string Url(string input) => OnPhone(() => vm.OpenUrl(input));
@@ -116,6 +110,7 @@ namespace TelraRo.Tests
         [Fact]
         public void BusinessForms_TheAppsOwnChecksSendNothing()
         {
+            // Not in a job test: the app's own checks, mismatched passwords, empty sign-in, an empty new password.
             SignIn();
             Assert.Contains("Passwords do not match!", SignUpForm(NewEmail(), "secret12", "secret13"));
             Send("Ok");
