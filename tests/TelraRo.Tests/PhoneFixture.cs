@@ -52,16 +52,22 @@ namespace TelraRo.Tests
             }
         }
 
+        /// <summary>An http address on a loopback port that nothing listens on.</summary>
+        public static string FreeAddress()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return "http://127.0.0.1:" + port;
+        }
+
         static string Launch()
         {
             var config = AppContext.BaseDirectory.Contains(Path.DirectorySeparatorChar + "Release" + Path.DirectorySeparatorChar) ? "Release" : "Debug";
             var dir = Path.Combine(RepoRoot, "stubs", "Server");
             var dll = Path.Combine(dir, "bin", config, "net10.0", "Server.dll");
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            var address = "http://127.0.0.1:" + port;
+            var address = FreeAddress();
             var psi = new ProcessStartInfo("dotnet") { WorkingDirectory = dir, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
             psi.ArgumentList.Add(dll);
             psi.ArgumentList.Add("--urls");

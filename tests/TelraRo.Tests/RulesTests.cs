@@ -3,8 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using GoogleScrapper;
 using instalist.Core.Model.InstaModels;
@@ -125,11 +123,7 @@ namespace TelraRo.Tests
         public void Backend_Unreachable_TheViewModelShowsTheTransportError()
         {
             SignIn();
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var closed = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            Environment.SetEnvironmentVariable("TELRARO_SERVER", closed);
+            Environment.SetEnvironmentVariable("TELRARO_SERVER", Server.FreeAddress());
             try
             {
                 Assert.Contains("Connection refused", SignInForm(NewEmail(), "secret12"));
