@@ -165,6 +165,7 @@ namespace TelraRo {
                     Title = "Enter Your New Password (at least 6 letters long)"
                 });
                 if (!res.Ok) {
+                    dialogService.GetInstance().HideLoading();
                     return;
                 }
 

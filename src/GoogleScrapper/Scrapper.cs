@@ -114,8 +114,8 @@ namespace GoogleScrapper
                 {
                     return "";
                 }
-                // Throws UriFormatException if Url is relative or malformed.
-                return new Uri(Url).Host;
+                // A relative or malformed Url has no host.
+                return Uri.TryCreate(Url, UriKind.Absolute, out var uri) ? uri.Host : "";
             }
         }
     }

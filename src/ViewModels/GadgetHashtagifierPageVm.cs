@@ -82,6 +82,8 @@ namespace TelraRo.ViewModels
         private void ClearHashTags()
         {
             HashtagsText = "";
+            // The next search starts without the cleared hashtags.
+            Hashtags = null;
         }
 
         private void SearchHashtags()

@@ -31,7 +31,12 @@ namespace TelraRo.ViewModels
         private ICommand _findUrl = null;
 
         public ICommand ListItem => _listItem ?? (_listItem = new Command(AddItemToStore));
-        public ICommand LoadMore => _loadMore ?? (_loadMore = new Command(LoadMoreItems));
+        public ICommand LoadMore => _loadMore ?? (_loadMore = new Command(() =>
+        {
+            // The last page has no cursor; an empty one would ask for the first page again.
+            if (!string.IsNullOrEmpty(nextMaxId))
+                LoadMoreItems();
+        }));
 
         public ICommand FindUrl => _findUrl ?? (_findUrl = new Command(async (o) =>
         {

@@ -65,6 +65,7 @@ namespace TelraRo.ViewModels
                 }
                 catch (Exception e)
                 {
+                    await DialogService.ShowAlertAsync("something went wrong", Settings.BrandName(), "ok");
                 }
             }
         }

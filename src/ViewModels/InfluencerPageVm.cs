@@ -48,8 +48,8 @@ namespace TelraRo.ViewModels
 
         public ICommand ShareStoreFront => _shareStorefront ?? (_shareStorefront = new Command(async () =>
         {
-            // Sharing is skipped silently on platforms without share support.
-            if (CrossShare.IsSupported)
+            // Sharing is skipped silently on platforms without share support, or without a store.
+            if (CrossShare.IsSupported && !string.IsNullOrWhiteSpace(Auth?.FirstStore))
             {
                 await CrossShare.Current.Share(new ShareMessage
                 {
@@ -66,6 +66,8 @@ namespace TelraRo.ViewModels
         }));
         public ICommand OpenStoreFront => _openStorefront ?? (_openStorefront = new Command(async () =>
         {
+            // No store yet, or Init has not finished.
+            if (string.IsNullOrWhiteSpace(Auth?.FirstStore)) return;
             await Browser.OpenAsync(Auth.FirstStore.StartsWith("http") ? Auth.FirstStore : "http://" + Auth.FirstStore);
         }));
 

@@ -10,6 +10,7 @@ using TelraRo.Services.Interfaces;
 using TelraRo.ViewModels.Base;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -49,11 +50,12 @@ namespace TelraRo.ViewModels
             get => _selectedPin;
             set
             {
+                _selectedPin = value;
                 if (value != null)
                 {
                     LastActivePin = value;
                 }
-                IsPinSelected = true;
+                IsPinSelected = value != null;
             }
         }
         public Pin LastActivePin
@@ -165,12 +167,12 @@ namespace TelraRo.ViewModels
                 }
                 if (!mapSearch.HasValue || !mapSearch.HasValue)
                 {
-                    res = await InstaApi.SearchLocations(SearchQuery, MapPosition.Target.Latitude.ToString(), MapPosition.Target.Longitude.ToString());
+                    res = await InstaApi.SearchLocations(SearchQuery, MapPosition.Target.Latitude.ToString(CultureInfo.InvariantCulture), MapPosition.Target.Longitude.ToString(CultureInfo.InvariantCulture));
                     mapSearch = new Position(MapPosition.Target.Latitude, MapPosition.Target.Longitude);
                 }
                 else
                 {
-                    res = await InstaApi.SearchLocations(SearchQuery, mapSearch.Value.Latitude.ToString(), mapSearch.Value.Longitude.ToString());
+                    res = await InstaApi.SearchLocations(SearchQuery, mapSearch.Value.Latitude.ToString(CultureInfo.InvariantCulture), mapSearch.Value.Longitude.ToString(CultureInfo.InvariantCulture));
                 }
                 
                 pins = res.Items.Where(a => a.Location != null).Select(a => new Pin
@@ -207,6 +209,8 @@ namespace TelraRo.ViewModels
         private async Task<Position?> SearchLocationByAddress()
         {
             var location = (await new Geocoder().GetPositionsForAddressAsync(SearchAddressQuery));
+            // An address the geocoder cannot resolve gives no position, not 0,0.
+            if (!location.Any()) return null;
             var loc = location.FirstOrDefault();
             MessagingCenter.Send(this, "Map-Location-Update", loc);
             return loc;

@@ -55,6 +55,7 @@ namespace TelraRo.ViewModels
             }
             catch (Exception)
             {
+                await DialogService.ShowAlertAsync("something went wrong", Settings.BrandName(), "ok");
             }
         }
         public InstagramStoriesVm(IEngine instaApiEngine)
@@ -192,16 +193,8 @@ namespace TelraRo.ViewModels
         }
         void ShowControls()
         {
-            if (index == 0)
-            {
-                ShowPrev = false;
-                ShowNext = true;
-            }
-            if (index == Item.Items.Count - 1)
-            {
-                ShowPrev = true;
-                ShowNext = false;
-            }
+            ShowPrev = index > 0;
+            ShowNext = index < Item.Items.Count - 1;
             RaisePropertyChanged(() => SlideMessage);
         }
         private ICommand _PrevPost;

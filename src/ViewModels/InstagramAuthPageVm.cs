@@ -142,7 +142,9 @@ namespace TelraRo.ViewModels
                 }
                 catch (Exception ex)
                 {
-                    await DialogService.ShowAlertAsync("Username or password is wrong", "", "Ok");
+                    // Connected means the sign-in worked and storing or opening the tabs failed.
+                    await DialogService.ShowAlertAsync(Connected ? "something went wrong" : "Username or password is wrong", "", "Ok");
+                    Connected = false;
                 }
                 // These resets run after both success and failure, because both catch blocks fall
                 // through to here.

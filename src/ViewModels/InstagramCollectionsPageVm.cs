@@ -160,7 +160,10 @@ namespace TelraRo.ViewModels
         async Task<List<MediaOrAd>> GetCollectionPostsAsync(Instagram.Api.Private.Client.Collections.Item item) {
             IsBusy = true;
             RaisePropertyChanged(() => Items);
-          var media =(await InstaApi.GetCollectionPosts(item.CollectionId)).Items.Select(a => a.Media).ToList();
+            SavedCollectionPostsRespons posts;
+            try { posts = await InstaApi.GetCollectionPosts(item.CollectionId); }
+            catch { IsBusy = false; throw; }
+          var media =posts.Items.Select(a => a.Media).ToList();
             for (int i = 0; i < media.Count(); i++)
             {
                 if (!string.IsNullOrEmpty(media[i]?.Caption?.Text))
@@ -233,7 +236,7 @@ namespace TelraRo.ViewModels
                 }
                 if (posts != null)
                 {
-                    foreach (var post in posts.Items)
+                    foreach (var post in posts.Items.Where(a => a.Media != null))
                     {
                         if (post.Media.Caption != null && post.Media.Caption.Text!=null && post.Media.Caption.Text.Contains(SearchQuery))
                         {

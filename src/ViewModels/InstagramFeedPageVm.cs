@@ -49,7 +49,12 @@ namespace TelraRo.ViewModels
 
         }));
 
-        public ICommand LoadMore => _loadMore ?? (_loadMore = new Command(LoadMoreItems));
+        public ICommand LoadMore => _loadMore ?? (_loadMore = new Command(() =>
+        {
+            // The last page has no cursor; an empty one would ask for the first page again.
+            if (!string.IsNullOrEmpty(nextMaxId))
+                LoadMoreItems();
+        }));
         ICommand _loadMore;
 
         public ICommand GotoNextCarouselItem => _gotoNextCarouselItem ?? (_gotoNextCarouselItem = new Command(o =>
@@ -224,8 +229,8 @@ namespace TelraRo.ViewModels
             }
         }
         /// <summary>
-        /// Loads the next page and appends it; errors are only written to the console, and IsBusy
-        /// is reset either way so paging can resume.
+        /// Loads the next page and appends it; errors are written to the console and shown, and
+        /// IsBusy is reset either way so paging can resume.
         /// </summary>
         async void LoadMoreItems()
         {
@@ -255,6 +260,7 @@ namespace TelraRo.ViewModels
             catch (Exception ex)
             {
                 System.Console.WriteLine(ex.Message);
+                await DialogService.ShowAlertAsync("something went wrong", Settings.BrandName(), "ok");
             }
 
             IsBusy = false;

@@ -86,7 +86,9 @@ namespace TelraRo.ViewModels
         /// </summary>
         public ICommand LoadMore => _loadMore ?? (_loadMore = new Command(async () => {
 
-            await SearchPeople(Hashtag, true);
+            // The last page has no cursor; an empty one would ask for the first page again.
+            if (!string.IsNullOrEmpty(nextMaxId))
+                await SearchPeople(Hashtag, true);
 
         }));
         ICommand _loadMore;
@@ -169,9 +171,9 @@ namespace TelraRo.ViewModels
             }
             catch(Exception ex)
             {
-                // On failure items stays an empty list, so the "No Posts Found" message is shown
-                // instead of an error.
+                // On failure items stays an empty list; the error is shown, then "No Posts Found".
                 IsBusy = false;
+                await DialogService.ShowAlertAsync("something went wrong", Settings.BrandName(), "ok");
             }
 
             if (items != null && items.Any())

@@ -168,7 +168,9 @@ namespace TelraRo.ViewModels
             SearchQuery = SearchQuery.Replace("#", "");
             RaisePropertyChanged(() => Items);
             ret = new List<MediaOrAd>();
-            var items = await InstaApi.GetLocation(SearchQuery, _maxId);
+            LocationFeed items;
+            try { items = await InstaApi.GetLocation(SearchQuery, _maxId); }
+            catch { IsBusy = false; throw; }
             // Ranked posts are appended to Items, which therefore must already be non-null
             // whenever RankedItems has entries.
             if (items.RankedItems != null && items.RankedItems.Any())

@@ -112,7 +112,9 @@ namespace TelraRo.ViewModels
         }));
         public ICommand LoadMore => _loadMore ?? (_loadMore = new Command(() =>
         {
-            SearchPeople(SearchingUserId, loadMore: true);
+            // The last page has no cursor; an empty one would ask for the first page again.
+            if (!string.IsNullOrEmpty(nextMaxId))
+                SearchPeople(SearchingUserId, loadMore: true);
         }));
         public ICommand OpenInstagram => _openInstagram ?? (_openInstagram = new Command(() =>
         {
@@ -155,9 +157,9 @@ namespace TelraRo.ViewModels
             {
 
                 UserPostsModel posts = await instaApiEngine.GetUserImages(SearchingUserId, nextMaxId);
-                // Profile data is taken from the first post's owner, so an empty page throws here
-                // and ends up in the catch below.
-                var user = await instaApiEngine.GetByUserId(posts.Items.First().User.Pk.ToString());
+                // Profile data is read for the searched account, so an empty page or a private
+                // account with no item list still shows it.
+                var user = await instaApiEngine.GetByUserId(SearchingUserId.ToString());
                 User = user.User;
                 nextMaxId = posts.NextMaxId;
                 items = posts.Items;
@@ -166,6 +168,7 @@ namespace TelraRo.ViewModels
             catch (Exception ex)
             {
                 IsBusy = false;
+                await DialogService.ShowAlertAsync("something went wrong", Settings.BrandName(), "ok");
             }
 
             // Captions are rewritten through the text analyser before the items are added, so the
@@ -229,12 +232,12 @@ namespace TelraRo.ViewModels
             Title = username;
             try
             {
-                // Without an id, the exact username match from the search supplies it; with an id,
-                // the title is replaced by the account's real username.
+                // Without an id, the username match (in any case) from the search supplies it; with
+                // an id, the title is replaced by the account's real username.
                 if (userId == 0)
                 {
                     var userData = await instaApiEngine.SearchUsers(username);
-                    var user = userData.users.FirstOrDefault(a => a.username.Equals(username));
+                    var user = userData.users.FirstOrDefault(a => a.username.Equals(username, StringComparison.OrdinalIgnoreCase));
                     userId = user.pk;
                 }
                 else
@@ -246,7 +249,11 @@ namespace TelraRo.ViewModels
                 // reach this catch.
                 SearchPeople(userId);
             }
-            catch { }
+            catch
+            {
+                IsBusy = false;
+                SearchMessage = "User Not Found";
+            }
         }
     }
 }

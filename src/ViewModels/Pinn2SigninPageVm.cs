@@ -45,13 +45,13 @@ namespace TelraRo.ViewModels
             this.backend = backend;
         }
         /// <summary>
-        /// Runs from the constructor without being awaited; if no auth is stored, the page
+        /// Runs from the constructor without being awaited; if auth is already stored, the page
         /// navigates straight back.
         /// </summary>
         private async void Init()
         {
             var auth = await Settings.GetAuth();
-            if (auth == null)
+            if (auth != null)
             {
                 await NavigationService.NavigateBackAsync();
             }

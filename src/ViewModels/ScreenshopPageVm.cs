@@ -49,7 +49,7 @@ namespace TelraRo.ViewModels
                 await GetPermision();
                 screenshotsDirectory =
                     DependencyService.Get<ISpecialFolders>().ScreenshotsDirectoryPath();
-                UpdateScreenshots();
+                await UpdateScreenshots();
             }
             catch (Exception)
             {
@@ -136,10 +136,11 @@ namespace TelraRo.ViewModels
             }
             catch (Exception e)
             {
+                await DialogService.ShowAlertAsync("something went wrong", Settings.BrandName(), "OK");
             }
         }
 
-        private async void UpdateScreenshots()
+        private async Task UpdateScreenshots()
         {
             if (string.IsNullOrWhiteSpace(screenshotsDirectory)) return;
             // File listing runs off the UI thread. Only names ending in png or jpg, in either

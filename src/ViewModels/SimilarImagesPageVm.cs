@@ -78,6 +78,7 @@ namespace TelraRo.ViewModels
                 {
                     response = await _backend.ImageSearch(path);
                     ShowGoogle = false;
+                    RaisePropertyChanged(() => ShowGoogle);
 
                 }
 

@@ -75,11 +75,10 @@ namespace Datacollector.Insta
             }
         });
 
-        // Newest first; maxId "" = first page, a post pk = the posts older than it, null = past the last page.
+        // Newest first; maxId "" or null = first page, a post pk = the posts older than it; the last page has no NextMaxId.
         static T Page<T>(IEnumerable<SeedPost> posts, string maxId) where T : MediaPage, new()
         {
             var page = new T { Items = new List<MediaOrAd>() };
-            if (maxId == null) return page;
             var sorted = posts.OrderByDescending(a => a.Pk).AsEnumerable();
             if (!string.IsNullOrWhiteSpace(maxId))
             {
@@ -195,12 +194,10 @@ namespace Datacollector.Insta
             return post != null && Store.Like(post);
         });
 
-        // A blank name (a cancelled prompt) creates nothing and answers null.
         public Task<CollectionItem> CreateCollection(string name, string mediaId) => Run(() =>
         {
-            if (string.IsNullOrWhiteSpace(name)) return null;
             var id = (Store.Data.Collections.Select(a => long.Parse(a.Id)).DefaultIfEmpty(17841000).Max() + 1).ToString();
-            var collection = new SeedCollection { Id = id, Name = name.Trim(), User = Store.Me.Pk, Posts = new List<long>() };
+            var collection = new SeedCollection { Id = id, Name = name?.Trim(), User = Store.Me.Pk, Posts = new List<long>() };
             var post = Store.PostById(mediaId);
             if (post != null) collection.Posts.Add(post.Pk);
             Store.Data.Collections.Add(collection);
@@ -230,8 +227,7 @@ namespace Datacollector.Insta
         static bool Contains(string text, string query) => text != null && text.IndexOf(query, StringComparison.OrdinalIgnoreCase) >= 0;
 
         static double Coordinate(string text) =>
-            double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ||
-            double.TryParse(text, NumberStyles.Float, CultureInfo.CurrentCulture, out d)
+            double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var d)
                 ? d : throw new ArgumentException("Not a coordinate: " + text);
 
         // Great-circle distance in km.

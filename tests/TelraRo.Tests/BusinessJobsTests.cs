@@ -75,6 +75,9 @@ namespace TelraRo.Tests
         {
             var email = NewEmail();
             SignIn();
+            Open("Pinn2AuthenticationVm");
+            Send("back");
+            Assert.StartsWith("== InstagramFeedPage", Page);
             Assert.Contains("Check your email and enter the verification code", SignUpForm(email));
             Assert.Null(Store);
             Type("Verification Code", Code(email));
@@ -106,6 +109,9 @@ namespace TelraRo.Tests
             Assert.Contains("Enter Your New Password", Send("applink " + link));
             Assert.Contains("The password must be at least 6 letters long", Send("abc"));
             Assert.Contains("Enter Your New Password", Send("ok"));
+            Send("");
+            Assert.DoesNotContain("(loading", P.Screen);
+            Assert.Contains("Enter Your New Password", Send("applink " + link));
             Assert.Contains("Your password was changed", Send("newpass12"));
             Send("ok");
             Assert.False(P.DialogOpen);
@@ -148,6 +154,8 @@ namespace TelraRo.Tests
             Tap("button \"Load More\"");
             Assert.Equal(8, Rows);
             Assert.Contains("\"Packing for Lyon #travel #lyon\"", P.Screen);
+            Tap("button \"Load More\"");
+            Assert.Equal(8, Rows);
 
             Send("tap " + InRow("Sneakers restock", "Link to Url"));
             Assert.Contains("1.X  2.Submit", Send("shop.example/sneakers"));
@@ -220,6 +228,9 @@ namespace TelraRo.Tests
             Assert.Equal("#paris #travel #shoes ", Clipboard.GetTextAsync().Result);
             Tap("button \"Clear All\"");
             Assert.DoesNotContain("#paris", P.Screen);
+            Type("Search words", "paris");
+            Send("enter " + N("Search words"));
+            Assert.Contains("\"#paris\"", P.Screen);
         }
 
         [Fact]

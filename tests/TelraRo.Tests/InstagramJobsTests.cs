@@ -1,5 +1,6 @@
 // Jobs 1-15 of shared/JOBS.md (the Instagram side), each run on the phone as a person would.
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -145,6 +146,9 @@ namespace TelraRo.Tests
             Assert.DoesNotContain("No Posts Found", P.Screen);
             Tap("Load More");
             Assert.Equal(10, Rows);
+            Tap("Load More");
+            Assert.Equal(10, Rows);
+            Assert.DoesNotContain("No Posts Found", P.Screen);
             Assert.Contains("[browser] https://www.instagram.com/explore/tags/influencer", Tap("insta_linear_logo"));
         }
 
@@ -160,8 +164,16 @@ namespace TelraRo.Tests
             Send("scroll " + Row(6));
             Assert.Equal(8, Rows);
             Assert.Contains("links: Packing for Lyon", P.Screen);
+            Send("scroll " + Row(8));
+            Assert.Equal(8, Rows);
+            Assert.DoesNotContain("No Posts Found", P.Screen);
             Assert.Contains("[browser] https://maria.example/shop", Tap("button \"https://maria.example/shop\""));
             Assert.Contains("[instagram] profile https://www.instagram.com/maria", Tap("insta_linear_logo"));
+            Open("InstagramUserPageVm", "Maria");
+            Assert.Contains("\"Maria Rossi\"", P.Screen);
+            Open("InstagramUserPageVm", "nobody");
+            Assert.Contains("\"User Not Found\"", P.Screen);
+            Assert.DoesNotContain("(refreshing)", P.Screen);
         }
 
         [Fact]
@@ -188,6 +200,11 @@ namespace TelraRo.Tests
             var engine = new Engine();
             Send("tap " + N("shop2.png (double tap)"));
             Assert.Equal(981, engine.GetUserImages(1001, "").Result.Items.Single(a => a.Pk == 2109).LikeCount);
+            var collections = engine.GetUserCollections().Result.Items.Count;
+            Tap("icons8_bookmark_48");
+            Send("Add to a new collection");
+            Send("");
+            Assert.Equal(collections, engine.GetUserCollections().Result.Items.Count);
             var name = "Trip " + Guid.NewGuid().ToString("N").Substring(0, 6);
             Tap("icons8_bookmark_48");
             Send("Add to a new collection");
@@ -331,6 +348,7 @@ namespace TelraRo.Tests
             Tap("forward-filled");
             Assert.Contains("\"2/3\"", P.Screen);
             Assert.Contains("s4.png", P.Screen);
+            Assert.Contains("back-filled", P.Screen);
             Tap("forward-filled");
             Assert.Contains("\"3/3\"", P.Screen);
             Assert.Contains("video: " + Server.Url + "/images/insta/s5.mp4", P.Screen);
@@ -354,15 +372,27 @@ namespace TelraRo.Tests
         [Fact]
         public void Job12_MapSearch_ByAddressAndMapCentre()
         {
-            StartSignedIn();
-            Open("InstagramSearchPageVm");
-            DismissTips();
-            SearchMap("Paris", "cafe");
-            Assert.Contains("pin \"Cafe de Flore\" 172 Boulevard Saint-Germain", P.Screen);
-            Assert.DoesNotContain("Cafe Comptoir Abel", P.Screen);
-            SearchMap(null, "shopping");
-            Assert.Equal(new[] { "Le Bon Marche", "Galeries Lafayette Haussmann" },
-                Regex.Matches(P.Screen, "pin \"([^\"]+)\"").Select(m => m.Groups[1].Value));
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
+            try
+            {
+                StartSignedIn();
+                Open("InstagramSearchPageVm");
+                DismissTips();
+                SearchMap("Paris", "cafe");
+                Assert.Contains("pin \"Cafe de Flore\" 172 Boulevard Saint-Germain", P.Screen);
+                Assert.DoesNotContain("Cafe Comptoir Abel", P.Screen);
+                foreach (var address in new[] { "Atlantis", null })
+                {
+                    SearchMap(address, "shopping");
+                    Assert.Equal(new[] { "Le Bon Marche", "Galeries Lafayette Haussmann" },
+                        Regex.Matches(P.Screen, "pin \"([^\"]+)\"").Select(m => m.Groups[1].Value));
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -67,11 +67,12 @@ namespace TelraRo.Tests
                 "<div class='rc'><h3>One</h3><a href='https://one.example/x'>1</a><img src='https://img.example/1.png'></div>" +
                 "<div class='rc'><h3>Insta</h3><a href='https://www.instagram.com/p/abc/'>i</a></div>" +
                 "<div class='rc'><h3>No link</h3><a>none</a></div>" +
+                "<div class='rc'><h3>Relative</h3><a href='search?q=x'>r</a></div>" +
                 "<div class='other'><a href='https://skipped.example'>s</a></div>" +
                 "<div class='rc'><h3>Two</h3><a name='top'>t</a><a href='https://two.example/y'>2</a></div></div>";
             var results = Scrapper.ExtractFromHtml(html);
-            Assert.Equal(new[] { ("https://two.example/y", "Two", "icons8_globe_80.png"), ("https://one.example/x", "One", "https://img.example/1.png") },
-                results.Select(r => (r.Url, r.Description, r.Thumbnail)));
+            Assert.Equal(new[] { ("https://two.example/y", "Two", "icons8_globe_80.png", "two.example"), ("search?q=x", "Relative", "icons8_globe_80.png", ""),
+                ("https://one.example/x", "One", "https://img.example/1.png", "one.example") }, results.Select(r => (r.Url, r.Description, r.Thumbnail, r.Website)));
         }
 
         [Fact]

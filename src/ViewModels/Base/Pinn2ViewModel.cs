@@ -34,7 +34,7 @@ namespace TelraRo.ViewModels.Base
     {
         /// <summary>
         /// Static, so the display-change handler is attached once per process, not once per
-        /// instance.
+        /// instance; it hands the width on through MessagingCenter.
         /// </summary>
         static bool Started = false;
         private double _screenWidth;
@@ -48,21 +48,20 @@ namespace TelraRo.ViewModels.Base
         
 
         /// <summary>
-        /// Only the first instance subscribes to MainDisplayInfoChanged, so later instances only
-        /// get the width at construction.
+        /// Only the first instance subscribes to MainDisplayInfoChanged; every instance hears the
+        /// new width through MessagingCenter, which holds it weakly.
         /// </summary>
         public Pinn2ViewModel()
 		{
             if (!Started)
             {
-                // The lambda captures the first instance, so rotation updates reach that
-                // instance's ScreenWidth alone.
                 DeviceDisplay.MainDisplayInfoChanged += (sender, args) =>
                 {
-                    ScreenWidth = args.DisplayInfo.Width;
+                    MessagingCenter.Send(Application.Current, "Pinn2-DisplayWidth", args.DisplayInfo.Width);
                 };
 				Started = true;
 			}
+            MessagingCenter.Subscribe<Application, double>(this, "Pinn2-DisplayWidth", (sender, width) => ScreenWidth = width);
 
 			// Every instance takes the current width here, whether or not it subscribed.
 			ScreenWidth = DeviceDisplay.MainDisplayInfo.Width;
@@ -72,8 +71,8 @@ namespace TelraRo.ViewModels.Base
         public double ScreenWidth { get=>_screenWidth; set { _screenWidth = value; RaisePropertyChanged(() => ScreenWidth); } }
         public ICommand Share => _share ?? (_share = new Command(ShareAction));
         /// <summary>
-        /// The parameter must be a boxed long or null; null becomes an empty string id. Any failure
-        /// from Like is swallowed.
+        /// The parameter must be a boxed long or null; null becomes an empty string id. A failure
+        /// from Like is shown.
         /// </summary>
         public ICommand LikePost => _likePost ?? (_likePost = new Command(async o =>
         {
@@ -83,6 +82,7 @@ namespace TelraRo.ViewModels.Base
             }
             catch (Exception e)
             {
+                await DialogService.ShowAlertAsync("something went wrong", Settings.BrandName(), "ok");
             }
         }));
         public ICommand BookMarkInstaPost => _bookMarkInstaPost ?? (_bookMarkInstaPost = new Command(AddToInstaCollection));
@@ -108,11 +108,10 @@ namespace TelraRo.ViewModels.Base
                     InputType = Acr.UserDialogs.InputType.Default,
                     Title = "Collection name"
                 }, null);
-                // CreateCollection runs before result.Ok is checked, so it also runs when the
-                // prompt is cancelled; only the toast and refresh message depend on Ok.
-                await InstaApi.CreateCollection(result.Text, item.Pk.Value.ToString());
+                // A cancelled prompt creates nothing.
                 if (result.Ok)
                 {
+                    await InstaApi.CreateCollection(result.Text, item.Pk.Value.ToString());
                     DialogService.GetInstance().Toast("Saved to "+result.Text, TimeSpan.FromSeconds(2));
                     // Subscribers listen for "RefreshCollections" with Pinn2ViewModel as the
                     // sender type, hence the cast.

@@ -34,15 +34,17 @@ namespace TelraRo.ViewModels.Base
             // any instance exists hits null.
             _navigationService = NavigationService;
             _dialogService = DialogService;
-            // As in Pinn2ViewModel, only the first instance subscribes to display changes.
+            // As in Pinn2ViewModel, only the first instance subscribes to display changes and
+            // every instance hears the new width through MessagingCenter.
             if (!Started)
             {
                 DeviceDisplay.MainDisplayInfoChanged += (sender, args) =>
                 {
-                    ScreenWidth = args.DisplayInfo.Width;
+                    MessagingCenter.Send(Application.Current, "ScreenShopping-DisplayWidth", args.DisplayInfo.Width);
                 };
                 Started = true;
             }
+            MessagingCenter.Subscribe<Application, double>(this, "ScreenShopping-DisplayWidth", (sender, width) => ScreenWidth = width);
 
             ScreenWidth = DeviceDisplay.MainDisplayInfo.Width;
         }
