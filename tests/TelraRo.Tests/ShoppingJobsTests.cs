@@ -124,7 +124,7 @@ namespace TelraRo.Tests
             var web = (Xamarin.Forms.UrlWebViewSource)((Xamarin.Forms.WebView)P.Targets[N("web:") - 1].Element).Source;
             Assert.StartsWith("https://www.google.com/searchbyimage?image_url=" + url + "&", web.Url);
 
-            Open("SimilarImagesPageVm", Product("p4") + " true");
+            Open("SimilarImagesPageVm", Product("p4"));
             Assert.Equal("Striped Knit Top", Shown(Titles)[0]);
             Assert.DoesNotContain("Search on Google", P.Screen);
         }
