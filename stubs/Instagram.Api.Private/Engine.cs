@@ -78,7 +78,7 @@ namespace Datacollector.Insta
         // Newest first; maxId "" or null = first page, a post pk = the posts older than it; the last page has no NextMaxId.
         static T Page<T>(IEnumerable<SeedPost> posts, string maxId) where T : MediaPage, new()
         {
-            var page = new T { Items = new List<MediaOrAd>() };
+            var page = new T();
             var sorted = posts.OrderByDescending(a => a.Pk).AsEnumerable();
             if (!string.IsNullOrWhiteSpace(maxId))
             {
