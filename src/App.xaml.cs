@@ -110,7 +110,7 @@ namespace TelraRo {
                 Services = new Dictionary<Type, Type> {
                     {typeof(IEngine), typeof(Engine)},
                     {typeof(IBackend), typeof(Backend)},
-                    {typeof(ITextAnayser), typeof(TextAnalyser)},
+                    {typeof(ITextAnalyser), typeof(TextAnalyser)},
                     {typeof(IGoogleScrapper), typeof(Scrapper)},
                 }
             };

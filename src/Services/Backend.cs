@@ -28,7 +28,7 @@ namespace TelraRo.Services
         public Task<BizResponse<AuthResponse>> RequestSignup(SignupModel model) =>
             Call(() => http.PostAsync<BizResponse<AuthResponse>>(Url("/api/account/signup"), model));
 
-        public Task<BizResponse<AuthResponse>> VerifyEmail(VerficationModel model) =>
+        public Task<BizResponse<AuthResponse>> VerifyEmail(VerificationModel model) =>
             Call(() => http.PostAsync<BizResponse<AuthResponse>>(Url("/api/account/verify"), model));
 
         public Task<BizResponse<AuthResponse>> RequestResetPassword(ResetPasswordRequestModel model) =>
@@ -41,7 +41,7 @@ namespace TelraRo.Services
         /// Data is whether the post was linked; the server answers a refusal with data null and
         /// its message in Errors.
         /// </summary>
-        public async Task<BizResponse<bool>> ListIfluencerItem(BloggerPostRequest model)
+        public async Task<BizResponse<bool>> ListInfluencerItem(BloggerPostRequest model)
         {
             var res = await Call(() => http.PostAsync<BizResponse<bool?>>(Url("/api/influencer/posts"), model));
             return new BizResponse<bool> { Data = res.Data == true, HasError = res.HasError, Errors = res.Errors };

@@ -8,7 +8,7 @@ namespace TelraRo.Services
     /// Turns a caption into HTML for HtmlLabel: every word becomes a link whose href is the word
     /// itself, #tags and @names link to Instagram, web addresses link to themselves.
     /// </summary>
-    public class TextAnalyser : ITextAnayser
+    public class TextAnalyser : ITextAnalyser
     {
         static readonly Regex Token = new Regex(
             @"(?<url>(?:https?://|www\.)[^\s<>""]*[^\s<>"".,!?;:)\]])|(?<domain>[\p{L}\p{N}-]+(?:\.[\p{L}\p{N}-]+)*\.(?:com|net|org|io|co|shop|store)\b(?:/[^\s<>""]*[^\s<>"".,!?;:)\]])?)|#(?<tag>[\p{L}\p{N}_]+)|@(?<name>[\p{L}\p{N}_]+(?:\.[\p{L}\p{N}_]+)*)|(?<word>[\p{L}\p{N}_]+(?:['’-][\p{L}\p{N}_]+)*)",

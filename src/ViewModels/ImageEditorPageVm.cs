@@ -70,7 +70,7 @@ namespace TelraRo.ViewModels
         public string CropGuideImage { get; set; }
 
         public ICommand CropCommand => _CropCommand ??
-                                       (_CropCommand = new Command(ImageCroped));
+                                       (_CropCommand = new Command(ImageCropped));
 
 
         public ICommand HideGuideVisibilityCommand =>
@@ -80,7 +80,7 @@ namespace TelraRo.ViewModels
         /// Navigation runs on the main thread; exceptions thrown inside the async lambda are not
         /// caught by this try block.
         /// </summary>
-        public void ImageCroped(object path)
+        public void ImageCropped(object path)
         {
             try
             {

@@ -74,7 +74,7 @@ namespace TelraRo.ViewModels
                 string url = response.Text ?? response.Value;
                 if (!url.StartsWith("http"))
                     url = "http://" + url;
-                var listedRes = await backend.ListIfluencerItem(new BloggerPostRequest()
+                var listedRes = await backend.ListInfluencerItem(new BloggerPostRequest()
                 {
                     ImageUrl = post.DefaultImage.Url.ToString(),
                     Caption = post.Caption?.Text,

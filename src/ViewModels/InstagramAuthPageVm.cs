@@ -21,7 +21,7 @@ namespace TelraRo.ViewModels
         IEngine instaApi;
         string _username;
         string _password;
-        public ICommand _signIn, _signup, _foregotPassword,_openPrivacyPolicy,_openTermsOfService;
+        public ICommand _signIn, _signup, _forgotPassword,_openPrivacyPolicy,_openTermsOfService;
         public ICommand _showTutorial;
         private bool _connected;
         bool _connecting;
@@ -89,7 +89,7 @@ namespace TelraRo.ViewModels
         {
             await Browser.OpenAsync(Settings.PrivacyPolicy(), BrowserLaunchMode.SystemPreferred);
         }));
-        public ICommand ForegotPassword => _foregotPassword ?? (_foregotPassword = new Command(async () =>
+        public ICommand ForgotPassword => _forgotPassword ?? (_forgotPassword = new Command(async () =>
          {
              await Browser.OpenAsync("https://www.instagram.com/accounts/password/reset/", BrowserLaunchMode.SystemPreferred);
          }));

@@ -23,7 +23,7 @@ namespace TelraRo.ViewModels
     public class InstagramCollectionsPageVm:Pinn2ViewModel
     {
         IEngine InstaApi;
-        ITextAnayser TextAnayser;
+        ITextAnalyser TextAnalyser;
         public NotifyTaskCompletion<SavedCollectionsRespons> Collections { get; set; }
         string _searchQuery;
         string _searchMessage;
@@ -55,7 +55,7 @@ namespace TelraRo.ViewModels
         /// The setter never stores the value, so the getter keeps returning null. Each selection
         /// only re-filters LastSearchResult.
         /// </summary>
-        public string SelectedLocationDropDwon { get => _selectedDropDownItem;
+        public string SelectedLocationDropDown { get => _selectedDropDownItem;
             set {
                FilterSearchResultByLocation(value);
                 }
@@ -125,10 +125,10 @@ namespace TelraRo.ViewModels
             Items = new NotifyTaskCompletion<List<MediaOrAd>>(GetCollectionPostsAsync(o as Instagram.Api.Private.Client.Collections.Item));
         }));
 
-        public InstagramCollectionsPageVm(IEngine instaAp,ITextAnayser textAnayser)
+        public InstagramCollectionsPageVm(IEngine instaAp,ITextAnalyser textAnalyser)
         {
             SearchQuery = "";
-            TextAnayser = textAnayser;
+            TextAnalyser = textAnalyser;
 
             InstaApi = instaAp;
             RefreshPage();
@@ -168,7 +168,7 @@ namespace TelraRo.ViewModels
             {
                 if (!string.IsNullOrEmpty(media[i]?.Caption?.Text))
                 {
-                    media[i].Caption.Text = TextAnayser.AnalyseCaption(media[i].Caption.Text);
+                    media[i].Caption.Text = TextAnalyser.AnalyseCaption(media[i].Caption.Text);
                 }
             }
             ShowSearchResult = true;
@@ -259,7 +259,7 @@ namespace TelraRo.ViewModels
             {
                 if (!string.IsNullOrEmpty(medias[i]?.Caption?.Text))
                 {
-                    medias[i].Caption.Text = TextAnayser.AnalyseCaption(medias[i].Caption.Text);
+                    medias[i].Caption.Text = TextAnalyser.AnalyseCaption(medias[i].Caption.Text);
                 }
             }
             IsBusy = false;

@@ -111,10 +111,10 @@ namespace TelraRo.ViewModels
 
         ICommand _openStoriesPage;
 
-        ITextAnayser TextAnayser;
-        public InstagramFeedPageVm(IEngine instaApiEngine, ITextAnayser TextAnayser)
+        ITextAnalyser TextAnalyser;
+        public InstagramFeedPageVm(IEngine instaApiEngine, ITextAnalyser TextAnalyser)
         {
-            this.TextAnayser = TextAnayser;
+            this.TextAnalyser = TextAnalyser;
             FeedItems = new ObservableRangeCollection<MediaOrAd>();
             this.instaApiEngine = instaApiEngine;
 
@@ -247,7 +247,7 @@ namespace TelraRo.ViewModels
                     // with the analyser's output before they are shown.
                     if (!string.IsNullOrEmpty(list[i]?.Caption?.Text))
                     {
-                        list[i].Caption.Text = TextAnayser.AnalyseCaption(list[i].Caption.Text);
+                        list[i].Caption.Text = TextAnalyser.AnalyseCaption(list[i].Caption.Text);
                     }
                 }
 

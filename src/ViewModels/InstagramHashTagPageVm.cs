@@ -100,12 +100,12 @@ namespace TelraRo.ViewModels
         }));
         ICommand _openInstagram;
 
-        ITextAnayser TextAnayser;
-        public InstagramHashTagPageVm(IEngine instaApiEngine, ITextAnayser TextAnayser)
+        ITextAnalyser TextAnalyser;
+        public InstagramHashTagPageVm(IEngine instaApiEngine, ITextAnalyser TextAnalyser)
         {
             SearchMessage = "";
             ShowUser = false;
-            this.TextAnayser = TextAnayser;
+            this.TextAnalyser = TextAnalyser;
             FeedItems = new ObservableRangeCollection<MediaOrAd>();
             this.instaApiEngine = instaApiEngine;
 
@@ -184,7 +184,7 @@ namespace TelraRo.ViewModels
                     if (caption.Caption?.Text != null && caption.Caption != null)
                     {
 
-                        items[i].Caption.Text = TextAnayser.AnalyseCaption(caption.Caption.Text);
+                        items[i].Caption.Text = TextAnalyser.AnalyseCaption(caption.Caption.Text);
                         RaisePropertyChanged(() => FeedItems);
                     }
                 }

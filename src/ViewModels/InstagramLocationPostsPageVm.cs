@@ -87,7 +87,7 @@ namespace TelraRo.ViewModels
         private ICommand _loadMore;
         private ICommand _showOnMaps;
         private ICommand _searchPeople;
-        private readonly ITextAnayser TextAnayser;
+        private readonly ITextAnalyser TextAnalyser;
         private ICommand _gotoNextCarouselItem;
         private ICommand _gotoPreviousCarouselItem;
 
@@ -135,10 +135,10 @@ namespace TelraRo.ViewModels
         public ICommand LoadMore => _loadMore ?? (_loadMore = new Command(()
             => { LoadData(); }));
 
-        public InstagramLocationPostsPageVm(IEngine instaApi, ITextAnayser textAnayser)
+        public InstagramLocationPostsPageVm(IEngine instaApi, ITextAnalyser textAnalyser)
         {
             InstaApi = instaApi;
-            TextAnayser = textAnayser;
+            TextAnalyser = textAnalyser;
         }
 
         /// <summary>
@@ -185,7 +185,7 @@ namespace TelraRo.ViewModels
                 // one keep it as is.
                 if (!string.IsNullOrEmpty(items.Items[i]?.Caption?.Text))
                 {
-                    items.Items[i].Caption.Text = TextAnayser.AnalyseCaption(items.Items[i].Caption.Text);
+                    items.Items[i].Caption.Text = TextAnalyser.AnalyseCaption(items.Items[i].Caption.Text);
                 }
             }
             // Stores the cursor the service returned; a reset clears it first so the next page

@@ -22,7 +22,7 @@ namespace TelraRo.ViewModels
     public class InstagramUserPageVm : Pinn2ViewModel
     {
         private readonly IEngine instaApiEngine;
-        private readonly ITextAnayser TextAnayser;
+        private readonly ITextAnalyser TextAnalyser;
         private long SearchingUserId;
         private Instagram.Api.Private.Client.User _user;
         private string _searchMessage;
@@ -120,10 +120,10 @@ namespace TelraRo.ViewModels
         {
             OpenInstagramPage(Title);
         }));
-        public InstagramUserPageVm(IEngine instaApiEngine, ITextAnayser TextAnayser)
+        public InstagramUserPageVm(IEngine instaApiEngine, ITextAnalyser TextAnalyser)
         {
             SearchMessage = "";
-            this.TextAnayser = TextAnayser;
+            this.TextAnalyser = TextAnalyser;
             FeedItems = new ObservableRangeCollection<MediaOrAd>();
             this.instaApiEngine = instaApiEngine;
             IsBusy = true;
@@ -181,7 +181,7 @@ namespace TelraRo.ViewModels
 
                     if (caption != null && caption?.Text != null)
                     {
-                        items[i].Caption.Text = TextAnayser.AnalyseCaption(caption.Text);
+                        items[i].Caption.Text = TextAnalyser.AnalyseCaption(caption.Text);
                         RaisePropertyChanged(() => FeedItems);
                     }
                 }

@@ -19,7 +19,7 @@ namespace TelraRo.ViewModels
         string _username, _password;
         public ICommand _signIn;
         public ICommand _signup;
-        public ICommand _foregotPassword;
+        public ICommand _forgotPassword;
         public ICommand _openPrivacyPolicy;
         public ICommand _openTermsOfService;
         bool _connected = false;
@@ -37,7 +37,7 @@ namespace TelraRo.ViewModels
         }));
         public ICommand OpenTermsOfService => _openTermsOfService ?? (_openTermsOfService = new Command(async () => await Xamarin.Essentials.Browser.OpenAsync(Settings.TermsOfService(), BrowserLaunchMode.SystemPreferred)));
         public ICommand OpenPrivacyPolicy => _openPrivacyPolicy ?? (_openPrivacyPolicy = new Command(async () => await Xamarin.Essentials.Browser.OpenAsync(Settings.PrivacyPolicy(), BrowserLaunchMode.SystemPreferred)));
-        public ICommand ForegotPassword => _foregotPassword ?? (_foregotPassword = new Command(async () => await NavigationService.NavigateToAsync<Pinn2RequestResetPasswordPageVm>()));
+        public ICommand ForgotPassword => _forgotPassword ?? (_forgotPassword = new Command(async () => await NavigationService.NavigateToAsync<Pinn2RequestResetPasswordPageVm>()));
         public Pinn2SigninPageVm(IBackend backend)
         {
             Init();

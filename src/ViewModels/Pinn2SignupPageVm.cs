@@ -23,7 +23,7 @@ namespace TelraRo.ViewModels
         string _username, _password, repeatPassword, country, verificationCode;
         public ICommand _signIn;
         public ICommand _signup;
-        public ICommand _foregotPassword;
+        public ICommand _forgotPassword;
         public ICommand _openPrivacyPolicy;
         public ICommand _openTermsOfService;
         public ICommand _verify;
@@ -54,7 +54,7 @@ namespace TelraRo.ViewModels
         public ICommand SignUp => _signup ?? (_signup = new Command(Signup));
         public ICommand OpenTermsOfService => _openTermsOfService ?? (_openTermsOfService = new Command(async () => await Xamarin.Essentials.Browser.OpenAsync(Settings.TermsOfService(), BrowserLaunchMode.SystemPreferred)));
         public ICommand OpenPrivacyPolicy => _openPrivacyPolicy ?? (_openPrivacyPolicy = new Command(async () => await Xamarin.Essentials.Browser.OpenAsync(Settings.PrivacyPolicy(), BrowserLaunchMode.SystemPreferred)));
-        public ICommand ForegotPassword => _foregotPassword ?? (_foregotPassword = new Command(async () => await NavigationService.NavigateToAsync<Pinn2RequestResetPasswordPageVm>()));
+        public ICommand ForgotPassword => _forgotPassword ?? (_forgotPassword = new Command(async () => await NavigationService.NavigateToAsync<Pinn2RequestResetPasswordPageVm>()));
         public Pinn2SignupPageVm(IBackend backend, IEngine engine)
         {
             ShowVerification = false;
@@ -133,7 +133,7 @@ namespace TelraRo.ViewModels
                 IsBusy = true;
                 try
                 {
-                    var result = await backend.VerifyEmail(new VerficationModel() { Email = UserName, Code = VerificationCode });
+                    var result = await backend.VerifyEmail(new VerificationModel() { Email = UserName, Code = VerificationCode });
                     DialogService.GetInstance().HideLoading();
                     IsBusy = false;
                     if (result.Data == null || result.HasError == true)

@@ -20,7 +20,7 @@ namespace TelraRo.ViewModels
         private IBackend _backend;
 
         public bool ShowGoogle { get; set; }
-        public ICommand NavigateToGoole => new Command(NavigateToGooglePage);
+        public ICommand NavigateToGoogle => new Command(NavigateToGooglePage);
 
         /// <summary>
         /// currentPath is appended without URL encoding.

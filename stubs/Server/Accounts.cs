@@ -59,7 +59,7 @@ public class Accounts
         }
     }
 
-    public object Verify(VerficationModel m)
+    public object Verify(VerificationModel m)
     {
         lock (this)
         {

@@ -22,7 +22,7 @@ var http = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
 
 app.MapPost("/api/account/signin", (SigninModel m) => Ok(accounts.Signin(m)));
 app.MapPost("/api/account/signup", (SignupModel m) => Ok(accounts.Signup(m)));
-app.MapPost("/api/account/verify", (VerficationModel m) => Ok(accounts.Verify(m)));
+app.MapPost("/api/account/verify", (VerificationModel m) => Ok(accounts.Verify(m)));
 app.MapPost("/api/account/requestresetpassword", (ResetPasswordRequestModel m) => Ok(accounts.RequestReset(m)));
 app.MapPost("/api/account/resetpassword", (ResetPasswordModel m) => Ok(accounts.Reset(m)));
 
@@ -149,7 +149,7 @@ static object Err(string message) => new { data = (object)null, hasError = true,
 record LinkedPost(string Id, string Store, string MediaId, string ImageUrl, string Caption, string ShopUrl, string SocialMediaUrl);
 public record SigninModel(string Email, string Password);
 public record SignupModel(string Email, string Password, string Country, string Phone, string Name, string SocialPage, long Followers);
-public record VerficationModel(string Email, string Code);
+public record VerificationModel(string Email, string Code);
 public record ResetPasswordRequestModel(string Email);
 public record ResetPasswordModel(string UserId, string Token, string NewPassword);
 public record BloggerPostRequest(string ImageUrl, string Caption, List<string> Images, List<string> Urls, string StoreName, string SocialMediaUrl, int SocialMediaInt, string MediaId);

@@ -187,7 +187,7 @@ namespace TelraRo.Tests
             var store = Store;
             var backend = ViewModelLocator.Instance.Resolve<IBackend>();
             for (var i = 1; i <= 12; i++)
-                Assert.True(backend.ListIfluencerItem(new BloggerPostRequest {
+                Assert.True(backend.ListInfluencerItem(new BloggerPostRequest {
                     ImageUrl = Server.Url + "/images/insta/p0" + (i % 9 + 1) + ".png", Caption = "Linked item " + i,
                     Urls = new List<string> { "https://shop.example/item" + i }, StoreName = store, MediaId = "m" + i }).Result.Data);
 

@@ -21,7 +21,7 @@ namespace TelraRo.Models.Backend
         public RoleType Role { get; set; }
     }
 
-    public class VerficationModel
+    public class VerificationModel
     {
         public string Email { get; set; }
         public string Code { get; set; }

@@ -19,7 +19,7 @@ namespace TelraRo.Views.Shopping {
                 // Android reports the cropped file through ImageSaved; iOS never reaches here
                 // because its save is cancelled in ImageSaving.
                 if (Device.RuntimePlatform.Equals("Android")) {
-                    (BindingContext as ImageEditorPageVm).ImageCroped(args.Location);
+                    (BindingContext as ImageEditorPageVm).ImageCropped(args.Location);
                 }
             };
             // On iOS the editor's own save is cancelled and the stream is stored through the
@@ -30,7 +30,7 @@ namespace TelraRo.Views.Shopping {
                     args.Cancel = true;
                     var path = DependencyService.Get<IPlatformAppleService>().Save(args.Stream);
                     await Task.Delay(200);
-                    (BindingContext as ImageEditorPageVm).ImageCroped(path);
+                    (BindingContext as ImageEditorPageVm).ImageCropped(path);
                 }
             };
             // Only crop-related tools remain, plus the two custom header items.

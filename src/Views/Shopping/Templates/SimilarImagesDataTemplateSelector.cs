@@ -13,7 +13,7 @@ namespace TelraRo.Views.Shopping.Templates
         /// </summary>
         public SimilarImagesDataTemplateSelector()
         {
-            _simpleDataTemplate = new DataTemplate(typeof(Views.Shopping.Templates.SimilarItemsSImpleDataTemplate));
+            _simpleDataTemplate = new DataTemplate(typeof(Views.Shopping.Templates.SimilarItemsSimpleDataTemplate));
             _advancedDataTemplate = new DataTemplate(typeof(Views.Shopping.Templates.SimilarItemsMultiItemDataTemplate));
         }
         /// <summary>

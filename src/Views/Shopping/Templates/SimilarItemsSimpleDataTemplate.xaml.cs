@@ -7,14 +7,14 @@ using Xamarin.Forms.Xaml;
 namespace TelraRo.Views.Shopping.Templates
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class SimilarItemsSImpleDataTemplate : ViewCell
+    public partial class SimilarItemsSimpleDataTemplate : ViewCell
     {
         /// <summary>
         /// Cell template for one shopping item; each handler passes the tapped control's
         /// BindingContext, which is the item this cell is bound to, to a static
         /// ScreenShoppingViewModel method.
         /// </summary>
-        public SimilarItemsSImpleDataTemplate()
+        public SimilarItemsSimpleDataTemplate()
         {
             InitializeComponent();
         }

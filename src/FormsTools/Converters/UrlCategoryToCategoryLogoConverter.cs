@@ -7,7 +7,7 @@ namespace TelraRo.FormsTools.Converters
     /// <summary>
     /// Find It category name to its logo image, e.g. "Fashion" -> category_fashion.png.
     /// </summary>
-    public class UrlCategoryToCaetgoryLogoConveter : IValueConverter
+    public class UrlCategoryToCategoryLogoConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {

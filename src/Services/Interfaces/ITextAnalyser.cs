@@ -1,6 +1,6 @@
 namespace TelraRo.Services.Interfaces
 {
-    public interface ITextAnayser
+    public interface ITextAnalyser
     {
         string AnalyseCaption(string caption);
     }
