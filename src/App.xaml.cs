@@ -149,13 +149,13 @@ namespace TelraRo {
 
         protected override async void OnAppLinkRequestReceived(Uri uri) {
             // Keys missing from the link give null, which is passed to the backend unchanged.
-            var queryParamters = System.Web.HttpUtility.ParseQueryString(uri.Query);
-            var token = queryParamters["token"];
-            var userId = queryParamters["userId"];
+            var queryParameters = System.Web.HttpUtility.ParseQueryString(uri.Query);
+            var token = queryParameters["token"];
+            var userId = queryParameters["userId"];
             var dialogService = new DialogService();
             // Resolved from the container that Init fills, so this depends on UniMvvmEngine.Run
             // having finished.
-            var backedn = UniMvvmEngine.Resolve(typeof(IBackend)) as IBackend;
+            var backend = UniMvvmEngine.Resolve(typeof(IBackend)) as IBackend;
             // Keeps prompting until the reset succeeds or the user cancels the prompt; a backend
             // failure or a thrown exception both lead back to a new prompt.
             while (true) {
@@ -171,7 +171,7 @@ namespace TelraRo {
 
                 dialogService.GetInstance().ShowLoading();
                 try {
-                    var passwordChange = await backedn.ResetPassword(
+                    var passwordChange = await backend.ResetPassword(
                         new ResetPasswordModel {
                             NewPassword = res.Text,
                             UserId = userId,

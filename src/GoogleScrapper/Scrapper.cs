@@ -61,15 +61,15 @@ namespace GoogleScrapper
         /// Returns an empty list when no div with id "ires" exists, so a changed page layout gives
         /// no results rather than an error.
         /// </summary>
-        public static List<SearchResult> ExtractFromHtml(string result)
+        public static List<SearchResult> ExtractFromHtml(string html)
         {
             List<SearchResult> searchResults = new List<SearchResult>();
 
-                HtmlDocument cDocument = new HtmlDocument();
-                cDocument.LoadHtml(result);
+                HtmlDocument document = new HtmlDocument();
+                document.LoadHtml(html);
 
                 // Get list of returned results
-                var list = cDocument.DocumentNode.Descendants("div").FirstOrDefault(o => o.GetAttributeValue("id", "") == "ires")?.Descendants("div").Where(
+                var list = document.DocumentNode.Descendants("div").FirstOrDefault(o => o.GetAttributeValue("id", "") == "ires")?.Descendants("div").Where(
                     o => o.GetAttributeValue("class", "") == "rc") ?? Enumerable.Empty<HtmlNode>();
 
                 foreach (var item in list)

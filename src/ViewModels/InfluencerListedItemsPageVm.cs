@@ -22,10 +22,10 @@ namespace TelraRo.ViewModels
         private IBackend backend;
         public ObservableRangeCollection<BloggerPost> Items { get; set; }
 
-        private ICommand _listItem = null;
+        private ICommand _deleteItem = null;
         private ICommand _loadMore = null;
 
-        public ICommand DeleteItem => _listItem ?? (_listItem = new Command(DeletePost));
+        public ICommand DeleteItem => _deleteItem ?? (_deleteItem = new Command(DeletePost));
         public ICommand LoadMore => _loadMore ?? (_loadMore = new Command(LoadMoreItems));
 
         public InfluencerListedItemsPageVm(IBackend backend)

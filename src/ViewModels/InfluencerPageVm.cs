@@ -27,8 +27,8 @@ namespace TelraRo.ViewModels
 
         private ICommand _listItems = null;
         private ICommand _listedItems = null;
-        private ICommand _analytics = null;
-        private ICommand _socialifab = null;
+        private ICommand _openToolBox = null;
+        private ICommand _socialFab = null;
         private ICommand _openStorefront = null;
         private ICommand _shareStorefront = null;
 
@@ -41,7 +41,7 @@ namespace TelraRo.ViewModels
         {
             await NavigationService.NavigateToAsync<InfluencerListedItemsPageVm>();
         }));
-        public ICommand OpenSocialFab => _socialifab ?? (_socialifab = new Command(async () =>
+        public ICommand OpenSocialFab => _socialFab ?? (_socialFab = new Command(async () =>
         {
             await DialogService.ShowAlertAsync("Coming Soon!", Settings.BrandName(), "ok");
         }));
@@ -60,7 +60,7 @@ namespace TelraRo.ViewModels
             }
         }));
 
-        public ICommand OpenToolBox => _analytics ?? (_analytics = new Command(async () =>
+        public ICommand OpenToolBox => _openToolBox ?? (_openToolBox = new Command(async () =>
         {
             await NavigationService.NavigateToAsync<GadgetsListPageVm>();
         }));

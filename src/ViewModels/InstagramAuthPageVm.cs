@@ -132,8 +132,8 @@ namespace TelraRo.ViewModels
                     // "instaPassword" so later sessions can read them back.
                     await SecureStorage.SetAsync("instaUsername", UserName);
                     await SecureStorage.SetAsync("instaPassword", Password);
-                    var k = new Engine();
-                    k.SetGlobalAuth(UserName, Password);
+                    var engine = new Engine();
+                    engine.SetGlobalAuth(UserName, Password);
                     await NavigationService.NavigateToAsync<MainTabbedPageVm>();
                 }
                 catch (LoginFailed ex)

@@ -125,12 +125,12 @@ namespace TelraRo.ViewModels
             Items = new NotifyTaskCompletion<List<MediaOrAd>>(GetCollectionPostsAsync(o as Instagram.Api.Private.Client.Collections.Item));
         }));
 
-        public InstagramCollectionsPageVm(IEngine instaAp,ITextAnalyser textAnalyser)
+        public InstagramCollectionsPageVm(IEngine instaApi,ITextAnalyser textAnalyser)
         {
             SearchQuery = "";
             TextAnalyser = textAnalyser;
 
-            InstaApi = instaAp;
+            InstaApi = instaApi;
             RefreshPage();
 
             // Any Pinn2ViewModel sending "RefreshCollections" forces the collections to be

@@ -142,12 +142,12 @@ namespace TelraRo.ViewModels
 
         async void ShowProfileOptions()
         {
-            string instaUsername = "Open Instagram";
+            string openInstagramButtonName = "Open Instagram";
             string tutorialtitle = "Tutorial";
             string upgradeButtonName = Settings.BrandName() + " Business Account";
             string logoutbuttonName = "Log out";
 
-            var list = new List<string>() { instaUsername };
+            var list = new List<string>() { openInstagramButtonName };
 
             // The tutorial entry is offered on Android only.
             if (Device.RuntimePlatform == Device.Android)
@@ -163,7 +163,7 @@ namespace TelraRo.ViewModels
 
             // The chosen entry is matched by its display text, so each label must stay distinct
             // from the others.
-            if (action.Equals(instaUsername))
+            if (action.Equals(openInstagramButtonName))
             {
 
 

@@ -88,7 +88,7 @@ namespace TelraRo.ViewModels
 
             // The last page has no cursor; an empty one would ask for the first page again.
             if (!string.IsNullOrEmpty(nextMaxId))
-                await SearchPeople(Hashtag, true);
+                await SearchHashtag(Hashtag, true);
 
         }));
         ICommand _loadMore;
@@ -137,14 +137,14 @@ namespace TelraRo.ViewModels
 
             // "#" characters are stripped before the search; the title keeps the value as it was
             // passed in.
-            await SearchPeople(hashtag.Replace("#", ""));
+            await SearchHashtag(hashtag.Replace("#", ""));
 
             Title = "#" + hashtag;
            
 
         }
 
-        async Task SearchPeople(string hashtag, bool loadMore = false)
+        async Task SearchHashtag(string hashtag, bool loadMore = false)
         {
             SearchMessage = "";
             
@@ -180,11 +180,11 @@ namespace TelraRo.ViewModels
             {
                 for (int i = 0; i < items.Count; i++)
                 {
-                    var caption = items[i];
-                    if (caption.Caption?.Text != null && caption.Caption != null)
+                    var item = items[i];
+                    if (item.Caption?.Text != null && item.Caption != null)
                     {
 
-                        items[i].Caption.Text = TextAnalyser.AnalyseCaption(caption.Caption.Text);
+                        items[i].Caption.Text = TextAnalyser.AnalyseCaption(item.Caption.Text);
                         RaisePropertyChanged(() => FeedItems);
                     }
                 }

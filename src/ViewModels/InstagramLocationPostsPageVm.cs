@@ -86,7 +86,7 @@ namespace TelraRo.ViewModels
         private ICommand _search;
         private ICommand _loadMore;
         private ICommand _showOnMaps;
-        private ICommand _searchPeople;
+        private ICommand _searchUsers;
         private readonly ITextAnalyser TextAnalyser;
         private ICommand _gotoNextCarouselItem;
         private ICommand _gotoPreviousCarouselItem;
@@ -114,7 +114,7 @@ namespace TelraRo.ViewModels
         public ICommand Search => _search ?? (_search = new Command(async () =>
             await NavigationService.NavigateToAsync<UrlRepositoryPageVm>(Location.Title)));
 
-        public ICommand SearchUsers => _searchPeople ?? (_searchPeople = new Command(
+        public ICommand SearchUsers => _searchUsers ?? (_searchUsers = new Command(
             () => { SearchPeople(Title); }));
 
         public ICommand ShowOnMaps => _showOnMaps ?? (_showOnMaps = new Command(

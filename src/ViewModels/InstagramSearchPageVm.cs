@@ -35,10 +35,10 @@ namespace TelraRo.ViewModels
         }
         public string SearchAddressQuery
         {
-            get => _searchCityQuery;
+            get => _searchAddressQuery;
             set
             {
-                _searchCityQuery = value;
+                _searchAddressQuery = value;
                 RaisePropertyChanged(() => SearchAddressQuery);
             }
         }
@@ -108,7 +108,7 @@ namespace TelraRo.ViewModels
 
         const string CurrentLocationText = "Around Current Location";
         private string _searchQuery;
-        private string _searchCityQuery;
+        private string _searchAddressQuery;
         private bool _isPinSelected;
         private Pin _selectedPin;
         private Pin _lastActivePin;

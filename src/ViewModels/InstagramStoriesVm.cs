@@ -34,13 +34,13 @@ namespace TelraRo.ViewModels
             {
                 if (value != null)
                 {
-                    NavigateTItemPage(value);
+                    NavigateToItemPage(value);
                 }
             }
         }
-        async void NavigateTItemPage(StoriesModel value)
+        async void NavigateToItemPage(StoriesModel value)
         {
-            //mimc seen story
+            //mimic seen story
             if (SeenStories.All(a => a.UserId != value.UserId))
             {
                 SeenStories.Add(value);
@@ -121,7 +121,7 @@ namespace TelraRo.ViewModels
             get => $"{index + 1}/{Item?.Items?.Count ?? 0}";
         }
         public ICommand NextPost => _nextPostCommand ?? (_nextPostCommand = new Command(ShowNextPost));
-        public ICommand PrevPost => _PrevPost ?? (_PrevPost = new Command(ShowPrevPost));
+        public ICommand PrevPost => _prevPost ?? (_prevPost = new Command(ShowPrevPost));
         public ICommand DownloadPost => _downloadPost ?? (_downloadPost = new Command(DownloadStory));
         private async void DownloadStory()
         {
@@ -129,10 +129,10 @@ namespace TelraRo.ViewModels
             {
                 await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Storage);
                 await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Photos);
-                var inst = CrossDownloadManager.Current;
-                inst.SaveInAppFolder = false;
-                var file = inst.CreateDownloadFile(CurrentItem.IsImage ? CurrentItem.ImageUrl : CurrentItem.VideoUrl);
-                inst.Start(file,
+                var downloadManager = CrossDownloadManager.Current;
+                downloadManager.SaveInAppFolder = false;
+                var file = downloadManager.CreateDownloadFile(CurrentItem.IsImage ? CurrentItem.ImageUrl : CurrentItem.VideoUrl);
+                downloadManager.Start(file,
                     true);
                 DialogService.GetInstance().Toast("Download Started", TimeSpan.FromSeconds(CurrentItem.IsImage ? 2 : 4));
             }
@@ -197,7 +197,7 @@ namespace TelraRo.ViewModels
             ShowNext = index < Item.Items.Count - 1;
             RaisePropertyChanged(() => SlideMessage);
         }
-        private ICommand _PrevPost;
+        private ICommand _prevPost;
         private ICommand _downloadPost;
         private string _slideNumber;
         private PostFlatMediaInfo _currentItem;

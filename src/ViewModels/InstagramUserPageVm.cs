@@ -98,15 +98,15 @@ namespace TelraRo.ViewModels
         /// </summary>
         public ICommand GotoNextCarouselItem => _gotoNextCarouselItem ?? (_gotoNextCarouselItem = new Command(o =>
         {
-            var that = FeedItems.Single(a => a.Id == (o as MediaOrAd).Id);
-            var index = FeedItems.IndexOf(that);
+            var item = FeedItems.Single(a => a.Id == (o as MediaOrAd).Id);
+            var index = FeedItems.IndexOf(item);
             FeedItems[index].GoToNextItem();
             return;
         }));
         public ICommand GotoPreviousCarouselItem => _gotoPreviousCarouselItem ?? (_gotoPreviousCarouselItem = new Command(o =>
         {
-            var that = FeedItems.Single(a => a.Id == (o as MediaOrAd).Id);
-            var index = FeedItems.IndexOf(that);
+            var item = FeedItems.Single(a => a.Id == (o as MediaOrAd).Id);
+            var index = FeedItems.IndexOf(item);
             FeedItems[index].GoToPreviousItem();
             return;
         }));

@@ -73,12 +73,12 @@ namespace TelraRo.ViewModels
 
         private ICommand _delete { get; set; }
 
-        public ICommand Delete => _delete ?? (_delete = new Command(Execute));
+        public ICommand Delete => _delete ?? (_delete = new Command(DeleteItem));
 
         /// <summary>
         /// Deletes the item, then reloads the whole list from the database.
         /// </summary>
-        private async void Execute(object o)
+        private async void DeleteItem(object o)
         {
             await App.Database.DeleteLikedItemAsync(o as ImageSearchResponseResult);
             Init();

@@ -46,7 +46,7 @@ namespace TelraRo.ViewModels
                 DependencyService.Get<ISpecialFolders>().ScreenshotsDirectoryPath();
             try
             {
-                await GetPermision();
+                await GetPermission();
                 screenshotsDirectory =
                     DependencyService.Get<ISpecialFolders>().ScreenshotsDirectoryPath();
                 await UpdateScreenshots();
@@ -58,7 +58,7 @@ namespace TelraRo.ViewModels
 
         public ObservableRangeCollection<string> Screenshots { get; set; }
 
-        public async Task GetPermision()
+        public async Task GetPermission()
         {
             // A denied storage permission closes the application instead of showing the screen
             // without images.

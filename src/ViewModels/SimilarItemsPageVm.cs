@@ -32,9 +32,9 @@ namespace TelraRo.ViewModels
 
         public NotifyTaskCompletion<List<SearchResult>> Items { get; set; }
 
-        public SimilarItemsPageVm(IGoogleScrapper backend)
+        public SimilarItemsPageVm(IGoogleScrapper scrapper)
         {
-            scrapper = backend;
+            this.scrapper = scrapper;
         }
 
         public override Task InitializeAsync(object navigationData)

@@ -84,16 +84,16 @@ namespace TelraRo.ViewModels
 
             // Sites are matched by display name within the category, so two sites sharing a name
             // resolve to the first.
-            var asd = AllUrls.Where(a => a.Category == urlModel.Title).FirstOrDefault(a => a.WebsiteName.Equals(res));
+            var site = AllUrls.Where(a => a.Category == urlModel.Title).FirstOrDefault(a => a.WebsiteName.Equals(res));
 
-            if (asd.OpenInDeviceBrowser)
+            if (site.OpenInDeviceBrowser)
             {
-                await Browser.OpenAsync(asd.Url, BrowserLaunchMode.External);
+                await Browser.OpenAsync(site.Url, BrowserLaunchMode.External);
             }
             else
             {
                 await NavigationService.NavigateToAsync<WebViewPageVm>(new object[]{
-                    asd?.Url });
+                    site?.Url });
             }
         }
 
@@ -106,10 +106,10 @@ namespace TelraRo.ViewModels
 
             Items = new NotifyTaskCompletion<List<GroupedListUrls>>(GetItems(query));
             // SearchText is delayed 200 ms and Items 300 ms, so the search text resolves first.
-            SearchText = new NotifyTaskCompletion<string>(SetSearachText(query));
+            SearchText = new NotifyTaskCompletion<string>(SetSearchText(query));
         }
 
-        private async Task<string> SetSearachText(string input)
+        private async Task<string> SetSearchText(string input)
         {
             await Task.Delay(200);
             RaisePropertyChanged(() => SearchText);

@@ -11,12 +11,12 @@ namespace TelraRo.Views {
             // Subscriptions key on the view-model type and message name; a message with a
             // different sender type or payload type never reaches these handlers.
             MessagingCenter.Subscribe<InstagramAuthPageVm, bool>(this, "ActivateLoading", (sender, arg) => {
-                animationLoading.IsVisible = arg;
+                connectingLabel.IsVisible = arg;
             });
             MessagingCenter.Subscribe<InstagramAuthPageVm, bool>(this, "ActivateInstaLoading", (sender, arg) => {
                 // The payload is ignored: this message only ever shows the logo image, never hides
                 // it.
-                animationView.IsVisible = true;
+                instagramLogo.IsVisible = true;
             });
         }
     }

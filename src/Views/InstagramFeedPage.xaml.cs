@@ -129,14 +129,14 @@ namespace TelraRo.Views
         {
             if (((InstagramFeedPageVm)BindingContext)?.FeedItems?.Count > 0)
             {
-                var FeedItems = ((InstagramFeedPageVm)BindingContext).FeedItems;
-                if (FeedItems != null)
+                var feedItems = ((InstagramFeedPageVm)BindingContext).FeedItems;
+                if (feedItems != null)
                 {
                     // Fires LoadMore only when the item leaving view is the last feed item,
                     // matched by Pk. On Android a recycled cell may disappear more than once, so
                     // the handler can send LoadMore repeatedly.
                     if (((MediaOrAd)e.Item)?.Pk ==
-                    ((InstagramFeedPageVm)BindingContext)?.FeedItems?[(FeedItems.Count - 1)].Pk)
+                    ((InstagramFeedPageVm)BindingContext)?.FeedItems?[(feedItems.Count - 1)].Pk)
                     {
 
                         MessagingCenter.Send(this, "LoadMore");

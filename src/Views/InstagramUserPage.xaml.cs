@@ -46,17 +46,17 @@ namespace TelraRo.Views
             // button.
             listview.ItemDisappearing += (o, e) =>
             {
-                // The Count > 0 check keeps total.Count - 1 from indexing -1 on an empty feed.
+                // The Count > 0 check keeps feedItems.Count - 1 from indexing -1 on an empty feed.
                 if (BindingContext is InstagramUserPageVm && (BindingContext as InstagramUserPageVm)?.FeedItems?.Count > 0)
                 {
                     var profileVM = BindingContext as InstagramUserPageVm;
 
-                    var total = profileVM?.FeedItems;
-                    if (total != null)
+                    var feedItems = profileVM?.FeedItems;
+                    if (feedItems != null)
                     {
                         var lastviewed = (e.Item as MediaOrAd)?.Pk;
 
-                        var listLast = (BindingContext as InstagramUserPageVm)?.FeedItems?[total.Count - 1].Pk;
+                        var listLast = (BindingContext as InstagramUserPageVm)?.FeedItems?[feedItems.Count - 1].Pk;
                         if (lastviewed == listLast)
                         {
                             MessagingCenter.Send(this, "LoadMore");
@@ -69,12 +69,12 @@ namespace TelraRo.Views
                 {
                     var hashtagsVM = BindingContext as InstagramHashTagPageVm;
 
-                    var total = hashtagsVM?.FeedItems;
-                    if (total != null)
+                    var feedItems = hashtagsVM?.FeedItems;
+                    if (feedItems != null)
                     {
                         var lastviewed = (e.Item as MediaOrAd)?.Pk;
 
-                        var listLast = (BindingContext as InstagramHashTagPageVm)?.FeedItems?[total.Count - 1].Pk;
+                        var listLast = (BindingContext as InstagramHashTagPageVm)?.FeedItems?[feedItems.Count - 1].Pk;
                         if (lastviewed == listLast)
                         {
                             MessagingCenter.Send(this, "LoadMore");

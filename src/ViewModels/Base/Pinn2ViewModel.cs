@@ -172,11 +172,11 @@ namespace TelraRo.ViewModels.Base
             } 
             else if (res.Equals(copyCaptionCommand))
             {
-                var li = new HtmlDocument();
+                var document = new HtmlDocument();
                 // The caption is wrapped in a div and parsed so that InnerText drops markup; a
                 // null caption gives an empty div.
-                li.LoadHtml("<div>"+item.Caption?.Text+"</div>");
-                await Clipboard.SetTextAsync(li.DocumentNode.InnerText??"");
+                document.LoadHtml("<div>"+item.Caption?.Text+"</div>");
+                await Clipboard.SetTextAsync(document.DocumentNode.InnerText??"");
                 await DialogService.ShowAlertAsync("The caption is copied to your clipboard", Settings.BrandName(), "ok");
             }
             else if (res.Equals(repostCommand))
@@ -201,20 +201,20 @@ namespace TelraRo.ViewModels.Base
                 {
                     // Repost always downloads the image, even for videos, into the app folder so
                     // the repost service can read the path.
-                    var ff = await DownloadPost(item, false, true);
+                    var file = await DownloadPost(item, false, true);
                     await DialogService.ShowAlertAsync(Device.RuntimePlatform == "Android" ? Settings.RepostMessage() : Settings.RepostMessageIphone(isVideo), "REPOST", "Open Instagram");
                     // The clipboard gets "#Repost @user caption  - suffix" for pasting in
                     // Instagram; a caption that fails to parse becomes empty.
                     await Clipboard.SetTextAsync("#Repost @" + item.User.Username + " " + ConvertHtmlToText(item?.Caption?.Text) + "  - " + Settings.InstagramDownloadPinn2Caption());
                     // Each dismissal of the alert checks the status again, so the loop ends only
                     // once the download has left RUNNING.
-                    while (ff.Status == DownloadFileStatus.RUNNING)
+                    while (file.Status == DownloadFileStatus.RUNNING)
                     {
                         await DialogService.ShowAlertAsync("Try again in less than 5 senconds until the post is downloaded completely", "Downloading", "Try Again");
                     }
                     if (Device.RuntimePlatform == "Android")
                     {
-                        DependencyService.Get<IInstagramRepostService>().ShareImage(ff.DestinationPathName, item.Pk.Value.ToString(), true);
+                        DependencyService.Get<IInstagramRepostService>().ShareImage(file.DestinationPathName, item.Pk.Value.ToString(), true);
                     }
                     else
                     {
@@ -232,9 +232,9 @@ namespace TelraRo.ViewModels.Base
         {
             try
             {
-                var li = new HtmlDocument();
-                li.LoadHtml(html);
-                return li.DocumentNode.InnerText;
+                var document = new HtmlDocument();
+                document.LoadHtml(html);
+                return document.DocumentNode.InnerText;
             }
             catch (Exception)
             {
