@@ -51,8 +51,7 @@ namespace TelraRo.ViewModels
 
             // Expects an object[] whose first item is the image path; any other argument type
             // makes this line throw.
-            var path = (navigationData as object[]).FirstOrDefault() as string;
-            ImagePath = path;
+            ImagePath = (navigationData as object[]).FirstOrDefault() as string;
 
 
         }

@@ -165,7 +165,7 @@ namespace TelraRo.ViewModels
                 {
                     mapSearch = await SearchLocationByAddress();
                 }
-                if (!mapSearch.HasValue || !mapSearch.HasValue)
+                if (!mapSearch.HasValue)
                 {
                     res = await InstaApi.SearchLocations(SearchQuery, MapPosition.Target.Latitude.ToString(CultureInfo.InvariantCulture), MapPosition.Target.Longitude.ToString(CultureInfo.InvariantCulture));
                     mapSearch = new Position(MapPosition.Target.Latitude, MapPosition.Target.Longitude);

@@ -177,8 +177,8 @@ namespace TelraRo.ViewModels
                 Id = item.Id,
                 VideoUrl = item.VideoVersions?.FirstOrDefault()?.Url.ToString(),
                 ImageUrl = item.ImageVersions2?.Candidates?.FirstOrDefault()?.Url.ToString(),
-                Width = (int?)item.OriginalWidth,
-                Height = (int?)item.OriginalHeight
+                Width = item.OriginalWidth,
+                Height = item.OriginalHeight
             };
         }
         void ShowNextPost()

@@ -32,8 +32,7 @@ namespace TelraRo.ViewModels
         public async override Task InitializeAsync(object navigationData)
         {
             await Task.Delay(100);
-            string Url = ((object[])navigationData).FirstOrDefault() as string;
-            this.Url = Url;
+            Url = ((object[])navigationData).FirstOrDefault() as string;
         }
     }
 }

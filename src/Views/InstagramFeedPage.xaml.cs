@@ -136,7 +136,7 @@ namespace TelraRo.Views
                     // matched by Pk. On Android a recycled cell may disappear more than once, so
                     // the handler can send LoadMore repeatedly.
                     if (((MediaOrAd)e.Item)?.Pk ==
-                    ((InstagramFeedPageVm)BindingContext)?.FeedItems?[(feedItems.Count - 1)].Pk)
+                    feedItems[feedItems.Count - 1].Pk)
                     {
 
                         MessagingCenter.Send(this, "LoadMore");

@@ -56,7 +56,7 @@ namespace TelraRo.Views
                     {
                         var lastviewed = (e.Item as MediaOrAd)?.Pk;
 
-                        var listLast = (BindingContext as InstagramUserPageVm)?.FeedItems?[feedItems.Count - 1].Pk;
+                        var listLast = feedItems[feedItems.Count - 1].Pk;
                         if (lastviewed == listLast)
                         {
                             MessagingCenter.Send(this, "LoadMore");
@@ -74,7 +74,7 @@ namespace TelraRo.Views
                     {
                         var lastviewed = (e.Item as MediaOrAd)?.Pk;
 
-                        var listLast = (BindingContext as InstagramHashTagPageVm)?.FeedItems?[feedItems.Count - 1].Pk;
+                        var listLast = feedItems[feedItems.Count - 1].Pk;
                         if (lastviewed == listLast)
                         {
                             MessagingCenter.Send(this, "LoadMore");

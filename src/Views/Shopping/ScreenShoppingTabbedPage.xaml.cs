@@ -24,7 +24,7 @@ namespace TelraRo.Views.Shopping
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     TabIndex = index;
-                    CurrentPage = (Page)Children[index];
+                    CurrentPage = Children[index];
                 });
             }
         }
