@@ -337,8 +337,7 @@ namespace Phone
                 case "enter": {
                     var t = Find(arg1, "entry");
                     if (t == null) return;
-                    var entry = (Entry)t.Element;
-                    entry.SendCompleted();
+                    ((Entry)t.Element).SendCompleted();
                     return;
                 }
                 case "pick": {
@@ -374,7 +373,7 @@ namespace Phone
                         Print("! no tabs on this screen");
                         return;
                     }
-                    var children = multi is TabbedPage tp ? tp.Children.Cast<Page>().ToList() : ((CarouselPage)multi).Children.Cast<Page>().ToList();
+                    var children = multi is TabbedPage tp ? tp.Children.ToList() : ((CarouselPage)multi).Children.Cast<Page>().ToList();
                     if (!int.TryParse(arg1, out var n) || n < 1 || n > children.Count) {
                         Print("! tab 1.." + children.Count);
                         return;

@@ -295,15 +295,15 @@ namespace Phone
     {
         readonly string root;
         public PhoneStorage(string root) { this.root = root; Directory.CreateDirectory(root); }
-        string P(string path) => Path.Combine(root, path);
-        public Task CreateDirectoryAsync(string path) { Directory.CreateDirectory(P(path)); return Task.CompletedTask; }
-        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(P(path)));
-        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(P(path)));
-        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(P(path))));
+        string FullPath(string path) => Path.Combine(root, path);
+        public Task CreateDirectoryAsync(string path) { Directory.CreateDirectory(FullPath(path)); return Task.CompletedTask; }
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(FullPath(path)));
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(FullPath(path)));
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(FullPath(path))));
         public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) =>
-            Task.FromResult<Stream>(new FileStream(P(path), mode, access));
+            Task.FromResult<Stream>(new FileStream(FullPath(path), mode, access));
         public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) =>
-            Task.FromResult<Stream>(new FileStream(P(path), mode, access, share));
+            Task.FromResult<Stream>(new FileStream(FullPath(path), mode, access, share));
     }
 
     static class PhonePlatform

@@ -86,7 +86,7 @@ namespace Phone
                        || (Chain[0].Navigation?.ModalStack?.Count ?? 0) > 0;
             sb.AppendLine("== " + leaf.GetType().Name + (title == null ? "" : " " + Q(title, 40)) + (back ? " (back)" : "") + " ==");
             if (!string.IsNullOrEmpty(notes)) sb.AppendLine(notes);
-            foreach (var multi in Chain.OfType<Page>().Where(p => p is TabbedPage || p is CarouselPage)) {
+            foreach (var multi in Chain.Where(p => p is TabbedPage || p is CarouselPage)) {
                 var children = ((IEnumerable)multi.GetType().GetProperty("Children").GetValue(multi)).Cast<Page>().ToList();
                 var current = multi is TabbedPage tp ? tp.CurrentPage : ((CarouselPage)multi).CurrentPage;
                 sb.AppendLine((multi is TabbedPage ? "tabs: " : "pages: ") + string.Join("  ", children.Select((c, i) =>
@@ -261,8 +261,7 @@ namespace Phone
             var items = lv.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
             var cells = ((ITemplatedItemsView<Cell>)lv).TemplatedItems;
             for (int i = 0; i < items.Count; i++) {
-                var n = Add("row", lv, lv, i);
-                Line(depth, "[" + n + "] row " + (i + 1) + (Equals(lv.SelectedItem, items[i]) ? " (selected)" : "") + ":");
+                Line(depth, "[" + Add("row", lv, lv, i) + "] row " + (i + 1) + (Equals(lv.SelectedItem, items[i]) ? " (selected)" : "") + ":");
                 try {
                     Cell(cells[i], depth + 1);
                 } catch (Exception ex) {

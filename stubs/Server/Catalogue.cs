@@ -44,18 +44,18 @@ public static class Catalogue
         if (src == null)
             return null;
         using var small = src.Resize(new SKImageInfo(64, 64, SKColorType.Rgba8888, SKAlphaType.Unpremul), new SKSamplingOptions(SKFilterMode.Linear, SKMipmapMode.Linear));
-        var g = new double[64];
+        var cells = new double[64];
         for (var y = 0; y < 64; y++)
             for (var x = 0; x < 64; x++)
             {
                 var c = small.GetPixel(x, y);
                 var lum = 0.299 * c.Red + 0.587 * c.Green + 0.114 * c.Blue;
-                g[y / 8 * 8 + x / 8] += (lum * c.Alpha + 255.0 * (255 - c.Alpha)) / 255;
+                cells[y / 8 * 8 + x / 8] += (lum * c.Alpha + 255.0 * (255 - c.Alpha)) / 255;
             }
-        var mean = g.Average();
+        var mean = cells.Average();
         ulong bits = 0;
         for (var i = 0; i < 64; i++)
-            if (g[i] > mean)
+            if (cells[i] > mean)
                 bits |= 1UL << i;
         return bits;
     }

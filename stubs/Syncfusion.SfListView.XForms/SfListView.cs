@@ -55,7 +55,7 @@ namespace Syncfusion.ListView.XForms
             {
                 ItemTemplate = template is DataTemplateSelector selector
                     ? new CellTemplateSelector(selector)
-                    : (DataTemplate)new CellTemplate(template);
+                    : new CellTemplate(template);
             }
         }
 
