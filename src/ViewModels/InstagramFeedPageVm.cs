@@ -122,7 +122,7 @@ namespace TelraRo.ViewModels
 
             IsBusy = true;
 
-            #region handle loadmore from buttom
+            #region handle loadmore from bottom
             // The page sends "LoadMore" when scrolled to the bottom; the IsNotBusy check stops a
             // second page request while one is still running.
             MessagingCenter.Subscribe<Views.InstagramFeedPage>(this, "LoadMore", (Views.InstagramFeedPage page) =>

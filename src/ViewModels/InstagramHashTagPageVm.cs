@@ -112,7 +112,7 @@ namespace TelraRo.ViewModels
             IsBusy = true;
 
 
-            #region handle loadmore from buttom
+            #region handle loadmore from bottom
             // Subscribes to the "LoadMore" message from the user page view, and pages only while
             // no load is in progress.
             MessagingCenter.Subscribe<Views.InstagramUserPage>(this, "LoadMore", (Views.InstagramUserPage page) => {

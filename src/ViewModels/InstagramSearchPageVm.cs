@@ -97,7 +97,7 @@ namespace TelraRo.ViewModels
         }));
         public ICommand NavigateToPostsPage => _navigateToPostsPage ?? (_navigateToPostsPage = new Command(() =>
                         {
-                            NaviagteToPostsPage(LastActivePin);
+                            OpenPostsPage(LastActivePin);
                         }));
         public InstagramSearchPageVm(IEngine instaApi)
         {
@@ -118,7 +118,7 @@ namespace TelraRo.ViewModels
         private ICommand _clearLocation;
         private ICommand _clearSearch;
         private IEngine InstaApi;
-        async void NaviagteToPostsPage(Pin pin)
+        async void OpenPostsPage(Pin pin)
         {
             if (PinsTemp != null && pin != null && PinsTemp.Items != null && PinsTemp.Items.Any())
             {

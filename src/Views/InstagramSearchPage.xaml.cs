@@ -25,29 +25,29 @@ namespace TelraRo.Views
             
             MyMap.UiSettings.MyLocationButtonEnabled = true;
             MyMap.UiSettings.CompassEnabled = false;
-            MessagingCenter.Subscribe<InstagramSearchPageVm, System.Collections.Generic.List<Pin>>(this, "Map-Update", (sender, a) =>
+            MessagingCenter.Subscribe<InstagramSearchPageVm, System.Collections.Generic.List<Pin>>(this, "Map-Update", (sender, pins) =>
             {
                 // An empty or null result leaves the existing pins and camera untouched.
-                if (a != null && a.Any())
+                if (pins != null && pins.Any())
                 {
                     MyMap.Pins.Clear();
-                    foreach (var pin in a)
+                    foreach (var pin in pins)
                     {
                         MyMap.Pins.Add(pin);
                     }
 
                     // Centres on the first pin with a 15 km radius.
-                    MyMap.MoveToRegion(MapSpan.FromCenterAndRadius(a.FirstOrDefault().Position, Distance.FromKilometers(15)), true);
+                    MyMap.MoveToRegion(MapSpan.FromCenterAndRadius(pins.FirstOrDefault().Position, Distance.FromKilometers(15)), true);
                 }
             });
             
-            MessagingCenter.Subscribe<InstagramSearchPageVm, Position>(this, "Map-Location-Update", (sender, a) =>
+            MessagingCenter.Subscribe<InstagramSearchPageVm, Position>(this, "Map-Location-Update", (sender, position) =>
             {
                 // Position is a struct, so comparing it to null is always unequal and every
                 // received position moves the map.
-                if (!a.Equals(null))
+                if (!position.Equals(null))
                 {
-                    MyMap.MoveToRegion(MapSpan.FromCenterAndRadius(a, Distance.FromKilometers(10)), true);
+                    MyMap.MoveToRegion(MapSpan.FromCenterAndRadius(position, Distance.FromKilometers(10)), true);
                 }
             });
 
@@ -86,11 +86,11 @@ namespace TelraRo.Views
             UpdatePosition(e.Position);
         }
 
-        void UpdatePosition(Xamarin.Forms.GoogleMaps.CameraPosition ePosition)
+        void UpdatePosition(Xamarin.Forms.GoogleMaps.CameraPosition cameraPosition)
         {
             try
             {
-                (BindingContext as InstagramSearchPageVm).MapPosition = ePosition;
+                (BindingContext as InstagramSearchPageVm).MapPosition = cameraPosition;
             }
             catch
             {

@@ -7,14 +7,14 @@ namespace TelraRo.Views.Shopping.Templates
     public class SimilarImagesDataTemplateSelector : DataTemplateSelector
     {
         readonly DataTemplate _simpleDataTemplate;
-        readonly DataTemplate _advancedDataTemplate;
+        readonly DataTemplate _multiItemDataTemplate;
         /// <summary>
         /// Both templates are built once here and reused for every item.
         /// </summary>
         public SimilarImagesDataTemplateSelector()
         {
             _simpleDataTemplate = new DataTemplate(typeof(Views.Shopping.Templates.SimilarItemsSimpleDataTemplate));
-            _advancedDataTemplate = new DataTemplate(typeof(Views.Shopping.Templates.SimilarItemsMultiItemDataTemplate));
+            _multiItemDataTemplate = new DataTemplate(typeof(Views.Shopping.Templates.SimilarItemsMultiItemDataTemplate));
         }
         /// <summary>
         /// Null and empty InnerItems both get the simple layout; only a non-empty list selects the
@@ -28,7 +28,7 @@ namespace TelraRo.Views.Shopping.Templates
                 if (imgSearch.Metadata.InnerItems == null
                     || !imgSearch.Metadata.InnerItems.Any())
                     return _simpleDataTemplate;
-                return _advancedDataTemplate;
+                return _multiItemDataTemplate;
             }
 
             return null;
