@@ -86,10 +86,10 @@ app.MapGet("/searchbyimage", async (HttpRequest r, string image_url) =>
     if (hash != null)
     {
         foreach (var (p, score) in Catalogue.Rank(hash.Value).Take(4))
-            rows.Add($"<div class=\"g\"><div class=\"rc\"><h3 class=\"r\"><a href=\"{HtmlEncode(p.ShopUrl)}\">{HtmlEncode(p.Title)}</a></h3>" +
-                     $"<img src=\"{HtmlEncode(Base(r) + "/images/products/" + p.Id + ".png")}\"><span class=\"st\">{HtmlEncode(p.Desc)} ({score:P0} match)</span></div></div>");
+            rows.Add($"<div class=\"g\"><div class=\"rc\"><h3 class=\"r\"><a href=\"{WebUtility.HtmlEncode(p.ShopUrl)}\">{WebUtility.HtmlEncode(p.Title)}</a></h3>" +
+                     $"<img src=\"{WebUtility.HtmlEncode(Base(r) + "/images/products/" + p.Id + ".png")}\"><span class=\"st\">{WebUtility.HtmlEncode(p.Desc)} ({score:P0} match)</span></div></div>");
     }
-    var body = hash != null ? "" : $"<p>{HtmlEncode(error ?? "The image could not be read")}</p>";
+    var body = hash != null ? "" : $"<p>{WebUtility.HtmlEncode(error ?? "The image could not be read")}</p>";
     return Results.Content($"<!doctype html><html><head><title>Google Search</title></head><body>{body}<div id=\"ires\">{string.Concat(rows)}</div></body></html>", "text/html; charset=utf-8");
 });
 
@@ -142,7 +142,6 @@ object Search(HttpRequest r, byte[] data)
 }
 
 static string Base(HttpRequest r) => $"{r.Scheme}://{r.Host}";
-static string HtmlEncode(string s) => WebUtility.HtmlEncode(s);
 static object Ok(object data) => new { data, hasError = false, errors = Array.Empty<string>() };
 static object Err(string message) => new { data = (object)null, hasError = true, errors = new[] { message } };
 
